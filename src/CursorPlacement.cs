@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using SimpleJSON;
 using UnityEngine.UI;
-using Helpers;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 //This script handles the placement logic for buiding box, producing machines, selling, and moving machines
@@ -586,7 +585,7 @@ public class CursorPlacement : MonoBehaviour
                 // If a panel or button path is missing the exception is swallowed; the mode is
                 // already set by then, so only the colouring is skipped.
                 Transform t = UIManager.instance.menuPanel.transform.FindChild("Panel").FindChild("MenuButton Sell");
-                t.GetComponentInChildren<Text>().text = " ✓ "+Helpers.S._("Sell") + " ";
+                t.GetComponentInChildren<Text>().text = " ✓ "+S._("Sell") + " ";
                 t.GetComponent<Image>().color = new Color(82.0f / 255.0f, 1, 133.0f / 255.0f);
             }
             else
@@ -595,7 +594,7 @@ public class CursorPlacement : MonoBehaviour
                 UIManager.instance.infoPanel.GetComponent<UnityEngine.UI.Image>().color = Color.white;
                 UIManager.instance.goalPanel.GetComponent<UnityEngine.UI.Image>().color = Color.white;
                 Transform t = UIManager.instance.menuPanel.transform.FindChild("Panel").FindChild("MenuButton Sell");
-                t.GetComponentInChildren<Text>().text = Helpers.S._("Sell");
+                t.GetComponentInChildren<Text>().text = S._("Sell");
                 t.GetComponent<Image>().color = Color.white;
             }
         }

@@ -45,10 +45,13 @@ public class InventoryManager : MonoBehaviour
 
     public void SyncInventoryWithServer()
     {
+        if( !inventorySynced )
+            StartCoroutine( QueryServerForInventory() );
     }
 
     public void SyncInventoryWithServerForced( int becauseTurbo = 0 )
     {
+        StartCoroutine( QueryServerForInventory( becauseTurbo ) );
     }
 
     /// <summary>

@@ -93,7 +93,7 @@ public class ItemDetailsPanel : MonoBehaviour {
 		if ( customDescription != null )
 			description.text = customDescription;
 		else {
-			if (category == InventoryManager.ItemCategory.FACTORY)
+			if (category == InventoryManager.ItemCategory.FACTORY_ITEM)
 				description.text = S._("This is a <b>factory item</b>.  It may be placed in your factory.");
 			else if ( category == InventoryManager.ItemCategory.SCRAP)
 				description.text = "Several pieces of <b>Scrap</b> can be used to craft an item, or use it for trading.";

@@ -33,6 +33,7 @@ public class MainMenuButtonToggler : MonoBehaviour
         HideMenuButton("MenuButton Promote");
         if (Progression.getInstance().timesPromoted < 1)
         {
+            HideMenuButton("MenuButton Shop");
         }
         HideMenuButton("MenuButton Hint");
         UpdateTurboVisibilityDependingOnProgression();
@@ -58,6 +59,7 @@ public class MainMenuButtonToggler : MonoBehaviour
     {
         if (IsShopVisible())
         {
+            ShowMenuButton("MenuButton Shop");
         }
     }
 

@@ -116,6 +116,7 @@ public class MarketSellPanel : MonoBehaviour {
 		yield return request;
 
 		if(!string.IsNullOrEmpty(request.error)) {
+			UIManager.instance.ToggleWaitPanel(false);
 			UIManager.instance.popupAlert (S._("Error communicating with server!") + "\n\n" + S._ ("Please double check you do not have any firewalls or internet safety filters enabled.") + "\n\nError:  " + request.error);
 		}
 		else {

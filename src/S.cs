@@ -146,7 +146,7 @@ class S
         {
             try
             {
-                catObject.PluralForms.SetCustomFormula(culture, FormulaDelegateJapanese);
+                catObject.PluralRule = new PluralRule(2, FormulaDelegateJapanese);
             }
             catch (Exception)
             {

@@ -31,7 +31,7 @@ public class SaveLoad : MonoBehaviour
 
 	/// <summary>
 	/// Runs only once, even if called again. It loads the local save or starts a new game, then
-	/// starts the online comparison, the auto-save loop and the inventory sync.
+	/// starts the online comparison, the auto-save loop, the inventory sync and the item drop checks.
 	/// </summary>
 	public void GameDataInit(){
 		if (!attemptedAutoload) {
@@ -54,6 +54,8 @@ public class SaveLoad : MonoBehaviour
 
 			//Load the inventory from the server.
 			InventoryManager.GetInstance ().SyncInventoryWithServer ();
+
+			UnlockItemDrop.instance.BeginCheckUnlock ();
 		}
 
 	}

@@ -10,7 +10,7 @@ public class Turbo : MonoBehaviour
     public void RequestTurbo(int turboAmt)
     {
         instance = this;
-        DoTurbo(turboAmt);
+        InventoryManager.GetInstance().SyncInventoryWithServerForced(turboAmt);
     }
 
     private void DoTurbo(int turboAmt)

@@ -85,6 +85,7 @@ public class UnlockItemDrop:MonoBehaviour
                         {
                             if (resultJson["canReceiveDrop"].AsBool)
                             {
+                                MainMenuButtonToggler.instance.ShowMenuButton("MenuButton Item Drop");
                             }
                         }
                         else

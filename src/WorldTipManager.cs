@@ -55,7 +55,7 @@ public class WorldTipManager : MonoBehaviour {
     /// Static, so all callers share one active tip and one queue.
     /// </summary>
     private static WorldTipTracker activeTip;
-    private static HeapPriorityQueue<WorldTipTracker> tipPriorityQueue;
+    private static StablePriorityQueue<WorldTipTracker> tipPriorityQueue;
 
     // Use this for initialization
     public void Start () {
@@ -82,7 +82,7 @@ public class WorldTipManager : MonoBehaviour {
 
         // Created on the first request and holds up to 10000 trackers.
         if (tipPriorityQueue == null) {
-            tipPriorityQueue = new HeapPriorityQueue<WorldTipTracker>(10000);
+            tipPriorityQueue = new StablePriorityQueue<WorldTipTracker>(10000);
         }
 
         // When the queue is full, the request is dropped rather than enqueued.
@@ -254,7 +254,7 @@ public class WorldTipManager : MonoBehaviour {
     /// attached to, the type of tip, and scripts that want to determine status of the tip
     /// over time.
     /// </summary>
-    public class WorldTipTracker : PriorityQueueNode {
+    public class WorldTipTracker : StablePriorityQueueNode {
 
         public GameObject attached { get; private set; }
         public TipType tipType { get; private set; }

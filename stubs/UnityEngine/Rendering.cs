@@ -1,0 +1,141 @@
+// Stand-in for the Unity engine's camera, canvas, sprites, audio and animator. There is no
+// renderer or sound device: these keep their values, and the camera maps screen and world.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Camera : Behaviour
+	{
+		public bool orthographic = true;
+		public float orthographicSize = 5f;
+
+		public static Camera main
+		{
+			get
+			{
+				Camera first = null;
+				foreach (Camera c in Object.FindObjectsOfType<Camera>())
+				{
+					if (c.tag == "MainCamera") return c;
+					if (first == null) first = c;
+				}
+				return first;
+			}
+		}
+
+		float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
+
+		public Vector3 ScreenToWorldPoint(Vector3 p)
+		{
+			Vector3 c = transform.position;
+			return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, c.z + p.z);
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 p)
+		{
+			Vector3 c = transform.position;
+			return new Vector3((p.x - c.x) / UnitsPerPixel + Screen.width / 2f, (p.y - c.y) / UnitsPerPixel + Screen.height / 2f, p.z - c.z);
+		}
+	}
+
+	public static class RectTransformUtility
+	{
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			return cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
+		}
+	}
+
+	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+	public class Canvas : Behaviour
+	{
+		public RenderMode renderMode;
+		public Camera worldCamera;
+		public string sortingLayerName = "Default";
+		public int sortingOrder;
+		public float scaleFactor = 1f;
+	}
+
+	public class CanvasRenderer : Component { }
+
+	public class Sprite : Object
+	{
+		public Bounds bounds = new Bounds(Vector3.zero, new Vector3(1, 1, 0));
+		public Rect rect = new Rect(0, 0, 100, 100);
+	}
+
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public int sortingOrder;
+		public string sortingLayerName = "Default";
+		public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
+	}
+
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+		public bool flipX, flipY;
+	}
+
+	public class AudioClip : Object
+	{
+		public float length { get { return 1f; } }
+	}
+
+	public class Font : Object { }
+
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public float volume = 1f;
+		public bool loop;
+		public bool playOnAwake = true;
+		public bool isPlaying { get; private set; }
+		/// <summary>Host side: the clips played, in order.</summary>
+		public readonly List<string> Played = new List<string>();
+
+		public void PlayOneShot(AudioClip c) { if (c != null) Played.Add(c.name); }
+		public void PlayOneShot(AudioClip c, float volumeScale) { PlayOneShot(c); }
+		public void Play() { isPlaying = true; if (clip != null) Played.Add(clip.name); }
+		public void Stop() { isPlaying = false; }
+	}
+
+	public static class AudioListener
+	{
+		public static float volume = 1f;
+	}
+
+	public struct AnimatorStateInfo
+	{
+		public float normalizedTime;
+		internal string stateName;
+		public bool IsName(string name) { return stateName == name; }
+	}
+
+	/// <summary>Records the state played and the triggers set; a state's clip is one second long.</summary>
+	public class Animator : Behaviour
+	{
+		public string CurrentState { get; private set; }
+		public readonly List<string> Triggers = new List<string>();
+		float startTime, startOffset;
+
+		public void Play(string stateName) { Play(stateName, -1, 0f); }
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			CurrentState = stateName;
+			startOffset = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
+			startTime = Time.time;
+		}
+		public void SetTrigger(string name) { Triggers.Add(name); }
+		public void ResetTrigger(string name) { Triggers.Remove(name); }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
+		{
+			return new AnimatorStateInfo { normalizedTime = startOffset + (Time.time - startTime), stateName = CurrentState };
+		}
+		internal static void AdvanceAll(float dt) { }
+	}
+}
