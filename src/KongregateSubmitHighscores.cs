@@ -15,10 +15,11 @@ public class KongregateSubmitHighscores : MonoBehaviour {
 
 	IEnumerator postCash()
 	{
-		// Only waits 15 seconds per pass and posts nothing.
+		// Submits the player's cash every 15 seconds; cash above int.MaxValue is sent as int.MaxValue.
 		while(true) // infinite
 		{
 			yield return new WaitForSeconds(15);
+			KongregateAPI.Submit("cash", (int)System.Math.Min((ulong)GameManager.getInstance().cash, int.MaxValue));
 		}
 	}
 }
