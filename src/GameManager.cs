@@ -14,7 +14,7 @@ public class GameManager : MonoBehaviour
 //after each other, especially on launch.
 //The Start function is an indication of the start of the game
 	private const string fallbackWebApiURL = "https://game-server.example/";
-	private const string clientConfigURL = "https://config-host.example/clientConfig.txt";
+	public string clientConfigURL = "https://config-host.example/clientConfig.txt";
 	public GameObject saveLoad;
 	public ObscuredULong cash = 1000;
 	public string authToken = string.Empty;

@@ -300,6 +300,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			foreach (var go in objects)
+			{
+				go.destroyed = true;
+				foreach (var c in go.components) c.destroyed = true;
+			}
 			objects.Clear();
 			toDestroy.Clear();
 			FrameCount = 0;
@@ -360,7 +365,7 @@ namespace UnityEngine
 				if (go.destroyed || !go.activeInHierarchy) continue;
 				if (type.IsInstanceOfType(go)) { yield return go; continue; }
 				foreach (var c in go.components.ToArray())
-					if (!c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled || c is Camera)) yield return c;
+					if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
 			}
 		}
 
