@@ -341,7 +341,6 @@ namespace UnityEngine
 			foreach (var mb in Live())
 				if (mb.started && Runs(mb)) Call(mb, "LateUpdate");
 			Physics2D.Simulate(Time.deltaTime);
-			Animator.AdvanceAll(Time.deltaTime);
 			FlushDestroys();
 			Input.EndFrame();
 		}
@@ -387,7 +386,6 @@ namespace UnityEngine
 				object y = top.Current;
 				if (y is WaitForSeconds ws) { ws.until = Time.time + ws.seconds; return; }
 				if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
-				if (y is WWW) continue;
 				return;
 			}
 			Finish(co);
@@ -439,8 +437,6 @@ namespace UnityEngine
 				if (c is Behaviour b && b.enabled) CallOnEnable(b);
 			foreach (var child in go.transform.children.ToArray()) Enabled(child.gameObject);
 		}
-
-		public static void SendMessageTo(GameObject go, string method, object arg) { go.SendMessage(method, arg); }
 
 		static void FlushDestroys()
 		{

@@ -136,6 +136,5 @@ namespace UnityEngine
 		{
 			return new AnimatorStateInfo { normalizedTime = startOffset + (Time.time - startTime), stateName = CurrentState };
 		}
-		internal static void AdvanceAll(float dt) { }
 	}
 }

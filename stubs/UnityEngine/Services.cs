@@ -130,8 +130,10 @@ namespace UnityEngine
 	{
 		static string ProgramDir { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 		public static string dataPath { get; set; } = ProgramDir + "/Data";
-		public static string persistentDataPath { get; set; } = ProgramDir + "/Persistent";
-		public static string temporaryCachePath { get; set; } = ProgramDir + "/Cache";
+		// Unity makes these two folders before the first script runs, so the game writes into them directly.
+		static string persistent = ProgramDir + "/Persistent", cache = ProgramDir + "/Cache";
+		public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } set { persistent = value; } }
+		public static string temporaryCachePath { get { Directory.CreateDirectory(cache); return cache; } set { cache = value; } }
 		public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
