@@ -34,7 +34,7 @@ namespace Example
 			cam.transform.position = new Vector3(0, 0, -10);
 			cam.gameObject.AddComponent<CameraControl>();
 			Make("EventSystem").AddComponent<EventSystem>();
-			Make("Music").AddComponent<AudioSource>().loop = true;
+			Make("Music").AddComponent<AudioSource>();
 
 			// Managers. UIManager starts first: Progression's Start runs a coroutine that reads it at
 			// once. Progression starts before MainMenuButtonToggler and BuyWindow, which read it.

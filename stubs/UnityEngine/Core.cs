@@ -60,7 +60,6 @@ namespace UnityEngine
 		string goName;
 
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
@@ -209,8 +208,6 @@ namespace UnityEngine
 			Engine.Advance(co);
 			return co;
 		}
-		public void StopAllCoroutines() { coroutines.Clear(); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -231,7 +228,6 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-		public Transform root { get { return parentT == null ? this : parentT.root; } }
 
 		public Vector3 position
 		{
@@ -259,8 +255,6 @@ namespace UnityEngine
 			if (worldPositionStays) { position = pos; rotation = rot; }
 			if (!was && gameObject.activeInHierarchy) Engine.Enabled(gameObject);
 		}
-		public void SetAsLastSibling() { if (parentT != null) { parentT.children.Remove(this); parentT.children.Add(this); } }
-		public void SetAsFirstSibling() { if (parentT != null) { parentT.children.Remove(this); parentT.children.Insert(0, this); } }
 
 		public Transform Find(string name)
 		{
@@ -282,9 +276,7 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 sizeDelta = new Vector2(100, 100);
-		public Vector2 anchoredPosition;
-		public Vector2 pivot = new Vector2(0.5f, 0.5f);
-		public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
+		public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
 	}
 
 	/// <summary>The frame loop and scene registry; host-side, not Unity's.</summary>
@@ -483,7 +475,7 @@ namespace UnityEngine
 					var nt = (Transform)pair.Value;
 					nt.localScale = t.localScale;
 					if (nt != copy.transform) { nt.localPosition = t.localPosition; nt.localRotation = t.localRotation; }
-					if (t is RectTransform rt) { ((RectTransform)nt).sizeDelta = rt.sizeDelta; ((RectTransform)nt).anchoredPosition = rt.anchoredPosition; }
+					if (t is RectTransform rt) { ((RectTransform)nt).sizeDelta = rt.sizeDelta; }
 				}
 			if (copy.activeInHierarchy)
 				foreach (var c in copy.GetComponentsInChildren<Behaviour>()) CallOnEnable(c);
@@ -492,7 +484,7 @@ namespace UnityEngine
 
 		static GameObject CloneTree(GameObject source, Transform parent, Dictionary<object, object> map)
 		{
-			var go = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+			var go = new GameObject(source.name) { tag = source.tag };
 			go.activeSelfFlag = source.activeSelfFlag;
 			map[source] = go;
 			map[source.transform] = go.transform;

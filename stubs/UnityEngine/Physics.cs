@@ -71,22 +71,14 @@ namespace UnityEngine
 		}
 	}
 
-	public enum ForceMode2D { Force = 0, Impulse = 1 }
-
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity;
 		public float mass = 1f;
 		public float drag;
-		public float angularDrag = 0.05f;
-		public float gravityScale;
-		public bool isKinematic;
 
-		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-		public void AddForce(Vector2 force, ForceMode2D mode)
-		{
-			velocity += force / mass * (mode == ForceMode2D.Force ? Time.fixedDeltaTime : 1f);
-		}
+		/// <summary>A force over one fixed step, as the engine's default force mode.</summary>
+		public void AddForce(Vector2 force) { velocity += force / mass * Time.fixedDeltaTime; }
 	}
 
 	public struct RaycastHit2D
@@ -112,8 +104,6 @@ namespace UnityEngine
 		{
 			return All().Where(c => c.DistanceTo(point) <= radius).ToArray();
 		}
-
-		public static Collider2D OverlapPoint(Vector2 point) { return All().FirstOrDefault(c => c.Contains(point)); }
 
 		public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB)
 		{
@@ -150,7 +140,6 @@ namespace UnityEngine
 			var bodies = Engine.SceneObjects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Rigidbody2D>()).Where(b => b).ToList();
 			foreach (var body in bodies)
 			{
-				if (body.isKinematic) continue;
 				body.transform.position += (Vector3)(body.velocity * dt);
 				body.velocity = body.velocity * (1f / (1f + body.drag * dt));
 			}

@@ -55,7 +55,6 @@ namespace UnityEngine
 		public Camera worldCamera;
 		public string sortingLayerName = "Default";
 		public int sortingOrder;
-		public float scaleFactor = 1f;
 	}
 
 	public class CanvasRenderer : Component { }
@@ -78,13 +77,9 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
 	}
 
-	public class AudioClip : Object
-	{
-		public float length { get { return 1f; } }
-	}
+	public class AudioClip : Object { }
 
 	public class Font : Object { }
 
@@ -92,8 +87,6 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public bool loop;
-		public bool playOnAwake = true;
 		public bool isPlaying { get; private set; }
 		/// <summary>Host side: the clips played, in order.</summary>
 		public readonly List<string> Played = new List<string>();
@@ -131,7 +124,6 @@ namespace UnityEngine
 			startTime = Time.time;
 		}
 		public void SetTrigger(string name) { Triggers.Add(name); }
-		public void ResetTrigger(string name) { Triggers.Remove(name); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
 		{
 			return new AnimatorStateInfo { normalizedTime = startOffset + (Time.time - startTime), stateName = CurrentState };

@@ -140,7 +140,6 @@ namespace UnityEngine
 		public static string webSecurityHostUrl { get; set; } = "";
 		public static bool isWebPlayer { get { return platform == RuntimePlatform.OSXWebPlayer || platform == RuntimePlatform.WindowsWebPlayer; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static bool isEditor { get { return false; } }
 		public static bool QuitRequested { get; set; }
 		public static readonly List<string> Log = new List<string>();
 
@@ -182,19 +181,12 @@ namespace UnityEngine
 		{
 			return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue;
 		}
-		public static float GetFloat(string key, float defaultValue = 0)
-		{
-			return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
-		}
 		public static string GetString(string key, string defaultValue = "")
 		{
 			return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
 		}
 		public static void SetInt(string key, int value) { Set(key, JsonSerializer.SerializeToElement(value)); }
-		public static void SetFloat(string key, float value) { Set(key, JsonSerializer.SerializeToElement(value)); }
 		public static void SetString(string key, string value) { Set(key, JsonSerializer.SerializeToElement(value)); }
-		public static void DeleteKey(string key) { values.Remove(key); Save(); }
-		public static void DeleteAll() { values.Clear(); Save(); }
 		static void Set(string key, JsonElement value) { values[key] = value; Save(); }
 		public static void Save()
 		{

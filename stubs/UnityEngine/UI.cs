@@ -107,12 +107,10 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.UI
 {
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
 	public class Graphic : Behaviour
 	{
 		public Color color = Color.white;
-		public bool raycastTarget = true;
 		public float Alpha { get; private set; } = 1f;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Alpha = alpha; }
@@ -124,7 +122,6 @@ namespace UnityEngine.UI
 		public TextAnchor alignment;
 		public Font font;
 		public int fontSize = 14;
-		public FontStyle fontStyle;
 	}
 
 	public class Image : Graphic
@@ -133,7 +130,6 @@ namespace UnityEngine.UI
 		public Sprite sprite;
 		public bool preserveAspect;
 		public Type type;
-		public float fillAmount = 1f;
 	}
 
 	public struct ColorBlock
@@ -197,7 +193,6 @@ namespace UnityEngine.UI
 	public class ScrollRect : Behaviour
 	{
 		public float verticalNormalizedPosition = 1f;
-		public float horizontalNormalizedPosition;
 		public RectTransform content;
 	}
 
@@ -208,6 +203,5 @@ namespace UnityEngine.UI
 		public Vector2 spacing;
 	}
 	public class HorizontalLayoutGroup : LayoutGroup { }
-	public class VerticalLayoutGroup : LayoutGroup { }
 	public class Outline : Behaviour { }
 }

@@ -67,10 +67,8 @@ namespace UnityEngine
 		public string error { get { WaitDone(); return request.Result.error; } }
 		public byte[] bytes { get { WaitDone(); return request.Result.body; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		public void Dispose() { }
 
 		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 	}
 }
