@@ -150,7 +150,7 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value = null)
 		{
 			foreach (var c in components.ToArray())
-				if (c is MonoBehaviour mb && !c.destroyed) Engine.Message(mb, methodName, value);
+				if (c is MonoBehaviour mb && !c.destroyed) Engine.Call(mb, methodName, value);
 		}
 	}
 
@@ -410,11 +410,6 @@ namespace UnityEngine
 				if (result is IEnumerator e) mb.StartCoroutine(e);
 			}
 			catch (TargetInvocationException e) { Debug.LogError(e.InnerException.ToString()); }
-		}
-
-		internal static void Message(MonoBehaviour mb, string name, object arg)
-		{
-			Call(mb, name, arg);
 		}
 
 		internal static void CallOnEnable(Behaviour b)
