@@ -31,7 +31,7 @@ public class CraftLookup {
             }
         }
 
-        return Resource.ResourceType.none;
+        return Resource.ResourceType.NotAResource;
     }
 
     public Resource.ResourceType getCraftingResult(Resource.ResourceType input1, Resource.ResourceType input2) {
@@ -46,7 +46,7 @@ public class CraftLookup {
             }
         }
         
-        return Resource.ResourceType.none;
+        return Resource.ResourceType.NotAResource;
     }
 
     /// <summary>

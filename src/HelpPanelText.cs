@@ -30,7 +30,7 @@ public class HelpPanelText : TextLocalizer
             text += S._("B = Toggle Buy Mode") + "\n";
             text += S._("Z or C = Toggle Sell Mode (when on main screen)") + "\n";
             text += S._("ESC = Exit out of modes / return to main screen") + "\n";
-            text += S._("F2 = Re-center view") + "\n\n";
+            text += S._("Home = Re-center view") + "\n\n";
             text += S._("Most keys can be remapped (for instance for AZERTY keyboards).  When starting the game via AESU, check 'File > Show Resolution Options on Launch' then launch the game.  On the input tab, you will be able to adjust the keys.") + "\n\n";
         }
         text += S._("Move an object around the factory manually by dragging it.") + "\n\n";

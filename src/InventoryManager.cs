@@ -45,8 +45,7 @@ public class InventoryManager : MonoBehaviour
 
     public void SyncInventoryWithServer()
     {
-        if( !inventorySynced )
-            StartCoroutine( QueryServerForInventory() );
+        StartCoroutine( QueryServerForInventory() );
     }
 
     public void SyncInventoryWithServerForced( int becauseTurbo = 0 )

@@ -58,7 +58,7 @@ public class Machine : MonoBehaviour
                 {
                     // Manufacture!
                     Resource.ResourceType craftResult = CraftLookup.getInstance().getCraftingResult(resource.type);
-                    if (craftResult == Resource.ResourceType.none)
+                    if (craftResult == Resource.ResourceType.NotAResource)
                     {
                         // The type is saved before Destroy so the rejected item can be respawned
                         // at the error outlet with the same type.

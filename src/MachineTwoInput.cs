@@ -70,7 +70,7 @@ public class MachineTwoInput : MonoBehaviour
                         {
                             // Manufacture!
                             Resource.ResourceType craftResult = CraftLookup.getInstance().getCraftingResult(resource1.type, resource2.type);
-                            if (craftResult == Resource.ResourceType.none)
+                            if (craftResult == Resource.ResourceType.NotAResource)
                             {
                                 // Bad craft
                                 Resource.ResourceType inputType1 = resource1.type;

@@ -14,8 +14,8 @@ public class Resource : MonoBehaviour {
     /// <summary>
     /// Saves store these numbers, so existing values must never change. 0 is "no resource": an
     /// ItemData that never got a type (a placed machine) keeps it. Every other name is a real type,
-    /// so DisplayResourceList can walk 1..GetValues().Length-1; the "no recipe" result `none` is
-    /// therefore not a second name here but an alias outside the enum (ResourceTypeNone below).
+    /// so DisplayResourceList can walk 1..GetValues().Length-1; CraftLookup returns NotAResource
+    /// for "no recipe".
     /// Progression casts the age IDs 2, 4 and 7 to Copper, Iron and Potato. Mod resources use
     /// numbers past the named ones.
     /// </summary>
@@ -380,16 +380,5 @@ public class Resource : MonoBehaviour {
             level = Math.Max(level, CalculateTechLevel(dependencies.dependency2, depth + 1));
         }
         return level;
-    }
-}
-
-/// <summary>
-/// `Resource.ResourceType.none`, the "no recipe" result the machines test for, is this alias of
-/// NotAResource (0). An enum member of its own would add a name to Enum.GetValues and push
-/// DisplayResourceList's walk one past the last real type.
-/// </summary>
-public static class ResourceTypeNone {
-    extension(Resource.ResourceType) {
-        public static Resource.ResourceType none => Resource.ResourceType.NotAResource;
     }
 }

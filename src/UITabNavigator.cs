@@ -48,6 +48,7 @@ public class UITabNavigator : MonoBehaviour
         {
             if (onReturn.isActiveAndEnabled)
             {
+                onReturn.onClick.Invoke();
             }
         }
     }

@@ -150,6 +150,8 @@ namespace Tests
 			Assert.Contains("Currently available in inventory: 2", market);
 			Assert.DoesNotContain("Scrap/unit", market);
 			Assert.False(UIManager.instance.waitPanel.activeSelf);
+			game.Run("click Market Close");
+			Assert.Contains("[Chest] \"Chest 2 owned\"", Panel(game, "InventoryPanel"));
 		}
 
 		[Fact]

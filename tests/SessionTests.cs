@@ -82,7 +82,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LoginPanelRefusesABadPasswordThenLogsIn()
+		public void LoginPanelRefusesABadPasswordThenReturnLogsIn()
 		{
 			using var game = Game.Online();
 			Steps.Register(game, "comrade");
@@ -95,7 +95,7 @@ namespace Tests
 
 			game.Run("click Popup OK");
 			game.Run("type password secret");
-			game.Run("click Log In");
+			game.Run("key Return");	// the form's onReturn button
 			game.Run("wait 0.5");
 			Assert.False(GameManager.getInstance().getOffline());
 			Assert.True(GameManager.getInstance().userID > 0);
