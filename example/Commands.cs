@@ -174,6 +174,7 @@ namespace Example
 				Input.SetAxis(axis, value);
 				Engine.Run(seconds);
 				Input.SetAxis(axis, 0);
+				Engine.Step();	// a frame with the axis released
 				Say(string.Format(Inv, "held {0} at {1} for {2} s", axis, value, seconds));
 				return;
 			}
@@ -181,6 +182,7 @@ namespace Example
 			Input.SetKey(key, true);
 			Engine.Run(seconds);
 			Input.SetKey(key, false);
+			Engine.Step();
 			Say(string.Format(Inv, "held {0} for {1} s", key, seconds));
 		}
 
@@ -313,6 +315,8 @@ namespace Example
 				Say("data:");
 			foreach (var e in data)
 				Say("  " + e.type + " at " + Position(e.transform));
+			foreach (var tip in Engine.SceneObjects.Where(o => o.name == "World Tip(Clone)" && o.activeInHierarchy))
+				Say("tip: \"" + Plain(tip.GetComponentInChildren<Text>().text) + "\" on " + tip.transform.parent.name + " at " + Position(tip.transform.parent));
 			var expands = Object.FindObjectsOfType<FactoryExpandButton>();
 			for (int i = 0; i < expands.Length; i++)
 				Say(string.Format(Inv, "expand: [Expand Factory#{0}] cell ({1},{2}) at {3}, \"{4}\"", i + 1, expands[i].x, expands[i].y,

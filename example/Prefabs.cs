@@ -87,18 +87,18 @@ namespace Example
 				// Inputs west and south, product out east, rejects north (the output forces point east and north).
 				Box(go, false);
 				var m = go.AddComponent<MachineTwoInput>();
-				m.inputCollider1 = Circle(go, -Cell, 0, 0.16f);
-				m.inputCollider2 = Circle(go, 0, -Cell, 0.16f);
-				m.outputCollider = Circle(go, Cell, 0, 0.08f);
-				m.errorOutCollider = Circle(go, 0, Cell, 0.08f);
+				m.inputCollider1 = Circle(Child(go, "Input 1"), -Cell, 0, 0.16f);
+				m.inputCollider2 = Circle(Child(go, "Input 2"), 0, -Cell, 0.16f);
+				m.outputCollider = Circle(Child(go, "Output"), Cell, 0, 0.08f);
+				m.errorOutCollider = Circle(Child(go, "Reject"), 0, Cell, 0.08f);
 				Machine(go);
 			} else if (key.Contains("machine")) {
 				// Input west, product out east, rejects north.
 				Box(go, false);
 				var m = go.AddComponent<Machine>();
-				m.inputCollider = Circle(go, -Cell, 0, 0.16f);
-				m.outputCollider = Circle(go, Cell, 0, 0.08f);
-				m.errorOutCollider = Circle(go, 0, Cell, 0.08f);
+				m.inputCollider = Circle(Child(go, "Input"), -Cell, 0, 0.16f);
+				m.outputCollider = Circle(Child(go, "Output"), Cell, 0, 0.08f);
+				m.errorOutCollider = Circle(Child(go, "Reject"), 0, Cell, 0.08f);
 				Machine(go);
 			} else if (key.Contains("blackhole")) {
 				// Not snapped to the grid; resources inside the event horizon are destroyed.
@@ -123,6 +123,7 @@ namespace Example
 					Box(go, true);
 					go.AddComponent<Animator>();
 					go.AddComponent<Pusher>().isAlternatePusher = key.Contains("alternat");
+					go.AddComponent<PusherArm>();
 				} else if (key.Contains("scanner")) {
 					Box(go, true);
 					go.AddComponent<DataScanner>();
@@ -152,6 +153,7 @@ namespace Example
 			box.isTrigger = trigger;
 		}
 
+		/// <summary>A trigger circle; a machine's inputs and outlets each sit on a child of their own.</summary>
 		static CircleCollider2D Circle(GameObject go, float x, float y, float radius)
 		{
 			var circle = go.AddComponent<CircleCollider2D>();
@@ -236,6 +238,28 @@ namespace Example
 		static GameObject Child(GameObject parent, string name)
 		{
 			return Scene.Make(name, parent.transform);
+		}
+	}
+
+	/// <summary>
+	/// The pusher animation's arm: on each "triggerPush" the Pusher sets, it pushes the resources in
+	/// the pusher's box along its facing, so that they leave it.
+	/// </summary>
+	public class PusherArm : MonoBehaviour
+	{
+		const float Push = 100f;
+
+		void Update()
+		{
+			var animator = GetComponent<Animator>();
+			while (animator.Triggers.Remove("triggerPush")) {
+				Bounds box = GetComponent<Collider2D>().bounds;
+				foreach (var collider in Physics2D.OverlapAreaAll(box.min, box.max)) {
+					var resource = collider.GetComponentInParent<Resource>();
+					if (resource)
+						resource.GetComponent<Rigidbody2D>().AddForce(transform.up * Push);
+				}
+			}
 		}
 	}
 }

@@ -22,11 +22,12 @@ namespace Example
 
 	public static class Host
 	{
-		/// <summary>Empties the engine, builds the scene and returns the command runner. No frame runs yet.</summary>
+		/// <summary>Empties the engine, builds the scene, runs its first frame and returns the command runner.</summary>
 		public static Commands Start(Options options)
 		{
 			Engine.Reset();
 			Scene.Build(options ?? new Options());
+			Engine.Step();
 			return new Commands();
 		}
 	}
@@ -60,6 +61,8 @@ namespace Example
 				}
 			}
 
+			// The user's desktop, where the game saves GIFs on a desktop platform.
+			System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
 			Commands game;
 			try {
 				game = Host.Start(options);

@@ -96,6 +96,16 @@ namespace Example
 			Application.systemLanguage = o.Language != null ? Parse<SystemLanguage>(o.Language, "language") : SystemLanguage.English;
 			Application.webSecurityHostUrl = o.Host ?? "";
 			PlayerPrefs.FilePath = o.Prefs;
+			// The project's input settings: the keys the game's help names, on the axes the scripts read.
+			Input.BindAxis("Pan Up", KeyCode.W);
+			Input.BindAxis("Pan Left", KeyCode.A);
+			Input.BindAxis("Pan Down", KeyCode.S);
+			Input.BindAxis("Pan Right", KeyCode.D);
+			Input.BindAxis("Zoom In", KeyCode.Q);
+			Input.BindAxis("Zoom Out", KeyCode.E);
+			Input.BindAxis("Buy", KeyCode.B);
+			Input.BindAxis("Sell", KeyCode.Z, KeyCode.C);
+			Input.BindAxis("Rotate", KeyCode.R);
 		}
 
 		static T Parse<T>(string value, string what) where T : struct, Enum
@@ -393,7 +403,10 @@ namespace Example
 			Label(rate.transform, "RateText", "Enjoying the game? Please rate it!");
 			Button(rate.transform, "Rate Now", "Rate", rate.OnAgreeToRate, () => rate.gameObject.SetActive(false));
 			Button(rate.transform, "Rate Later", "Later", () => rate.gameObject.SetActive(false));
-			Button(optionsPanel.transform, "Leaderboards", "Leaderboards", () => UIManager.instance.popupPanel.GetComponent<PopupInfoPanel>().ComingSoonPopup());
+			Button(optionsPanel.transform, "Leaderboards", "Leaderboards", () => {
+				UIManager.instance.popupPanel.SetActive(true);	// shown first, as popupAlert does
+				UIManager.instance.popupPanel.GetComponent<PopupInfoPanel>().ComingSoonPopup();
+			});
 
 			var tips = Make("ToolTipManager", c);
 			Make("TooltipText", Make("Tooltip", tips.transform).transform).AddComponent<Text>();

@@ -16,6 +16,7 @@ namespace Tests
 			game.Run("wait 2");
 			game.Run("click Popup OK");
 			game.Run("hold Pan Up 1 0.3");
+			game.Run("wait 0.5");	// the zoom goal comes after the pan goal
 			game.Run("scroll 1");
 			game.Run("wait 1");
 			return game;
@@ -182,6 +183,26 @@ namespace Tests
 			game.Run("wait 1.5");
 			Assert.Equal(0, box.resourceQuantity);
 			Assert.Equal(Resource.ResourceType.Sand, Assert.Single(FloorPlay.Loose()).type);
+		}
+
+		[Fact]
+		public void AnAlwaysPusherPushesAnItemOffAlongItsFacing()
+		{
+			using var game = FloorPlay.Started();
+			BuyWindow.GetInstance().unlockBuyOption("Always Pusher");
+			FloorPlay.Buy(game, "Always Pusher", 19.36f, 17.44f);
+			var sand = FloorPlay.Drop(Resource.ResourceType.Sand, 19.36f, 17.44f);
+			game.Run("wait 1");
+			Assert.True(sand.transform.position.y > 17.7f, "pushed north: " + sand.transform.position);
+		}
+
+		[Fact]
+		public void PointingAtAResourceNamesItAboveTheFloor()
+		{
+			using var game = FloorPlay.Started();
+			FloorPlay.Drop(Resource.ResourceType.Sand, 19.36f, 17.44f);
+			game.Run("mouse 19.36 17.44");
+			Assert.StartsWith("Sand ", Object.FindObjectOfType<InformationText>().GetComponent<UnityEngine.UI.Text>().text);
 		}
 
 		[Fact]

@@ -14,13 +14,13 @@ namespace Tests
 			using var game = Game.Offline();
 			OpenOptions(game);
 			Assert.Equal("clicked German", game.Run("click German").Trim());
-			game.Run("wait 0.5");
+			game.Run("wait 1");	// the goal text follows on a later tick
 			string screen = game.Run("show");
 			Assert.Contains(GermanGoal, screen);
 			Assert.Contains("[MenuButton Options] \"Optionen\"", screen);
 			Assert.Contains("[Save] \"Speichern\"", screen);
 			game.Run("click English");
-			game.Run("wait 0.5");
+			game.Run("wait 1");
 			screen = game.Run("show");
 			Assert.Contains("Goal: Use arrow keys or W/A/S/D to pan screen", screen);
 			Assert.Contains("[MenuButton Options] \"Options\"", screen);

@@ -39,6 +39,7 @@ namespace Tests
 			Place(game, "One input machine", "19.2 19");
 			Place(game, "One input machine", "19.84 19");
 			Assert.Empty(Steamworks.SteamUserStats.Achieved);
+			game.Run("wait 1");	// the next goal unlocks sand
 			Place(game, "1x Sand", "18.88 19");
 			game.Run("wait 3");
 			Assert.Contains("DiskLauncher", game.Run("objects"));

@@ -108,8 +108,9 @@ namespace Tests
 		{
 			var serverOptions = new ServerOptions();
 			using var game = Game.Online(null, serverOptions);
-			// One above the scene's build; the server reads MinVersion per request, and no frame has run yet.
+			// One above the scene's build; the server reads MinVersion per request.
 			serverOptions.MinVersion[Application.platform.ToString()] = Object.FindObjectOfType<BuildNumber>().buildcount + 1;
+			game.Start();
 			game.Run("wait 2");
 			Assert.Contains("out of date", Steps.Popup());
 			Assert.False(UIManager.instance.registerPanel.activeSelf);

@@ -1,7 +1,7 @@
 // Stand-in for Steamworks.NET's sample SteamManager script (global namespace), which starts the
 // Steam API and pumps its callbacks each frame. Reading Initialized makes the one SteamManager
-// object if there is none, as the sample does; the stand-in client is always running, so it
-// starts initialised, and its Update delivers the callbacks queued by the Steamworks stand-in.
+// object if there is none, as the sample does; the stand-in client runs with the desktop players
+// and the editor only, and its Update delivers the callbacks queued by the Steamworks stand-in.
 using UnityEngine;
 
 public class SteamManager : MonoBehaviour
@@ -16,7 +16,9 @@ public class SteamManager : MonoBehaviour
             if (s_instance == null)
             {
                 s_instance = new GameObject("SteamManager").AddComponent<SteamManager>();
-                s_instance.m_bInitialized = true;
+                RuntimePlatform p = Application.platform;
+                s_instance.m_bInitialized = p == RuntimePlatform.WindowsPlayer || p == RuntimePlatform.OSXPlayer || p == RuntimePlatform.LinuxPlayer
+                    || p == RuntimePlatform.WindowsEditor || p == RuntimePlatform.OSXEditor || p == RuntimePlatform.LinuxEditor;
             }
             return s_instance;
         }

@@ -122,9 +122,10 @@ namespace UnityEngine
 		{
 			return All().Where(c => c.Contains(origin)).Select(c => new RaycastHit2D { collider = c, point = origin }).ToArray();
 		}
+		/// <summary>The hit placed last: it lies on top of the ones placed before it, such as the floor.</summary>
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
 		{
-			return RaycastAll(origin, direction).FirstOrDefault();
+			return RaycastAll(origin, direction).LastOrDefault();
 		}
 
 		static bool Overlap(Collider2D a, Collider2D b)

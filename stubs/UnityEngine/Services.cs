@@ -221,6 +221,7 @@ namespace UnityEngine
 		static HashSet<KeyCode> now = new HashSet<KeyCode>(), before = new HashSet<KeyCode>();
 		static readonly bool[] mouseHeld = new bool[3], mouseNow = new bool[3], mouseBefore = new bool[3];
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+		static readonly Dictionary<string, KeyCode[]> bindings = new Dictionary<string, KeyCode[]>();
 
 		public static Vector3 mousePosition { get; set; }
 		public static Vector2 mouseScrollDelta { get; set; }
@@ -234,6 +235,8 @@ namespace UnityEngine
 		public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
 		public static void SetMouseButton(int button, bool down) { mouseHeld[button] = down; }
 		public static void SetAxis(string name, float value) { if (value == 0) axes.Remove(name); else axes[name] = value; }
+		/// <summary>The project's input settings: an axis reads 1 while one of its keys is held.</summary>
+		public static void BindAxis(string name, params KeyCode[] keys) { bindings[name] = keys; }
 
 		internal static void BeginFrame()
 		{
@@ -251,7 +254,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			held.Clear(); pressOnce.Clear(); now.Clear(); before.Clear(); axes.Clear();
+			held.Clear(); pressOnce.Clear(); now.Clear(); before.Clear(); axes.Clear(); bindings.Clear();
 			for (int i = 0; i < 3; i++) mouseHeld[i] = mouseNow[i] = mouseBefore[i] = false;
 			mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; inputString = "";
 		}
@@ -263,7 +266,10 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return mouseNow[button] && !mouseBefore[button]; }
 		public static bool GetMouseButtonUp(int button) { return !mouseNow[button] && mouseBefore[button]; }
 		public static bool anyKeyDown { get { return now.Except(before).Any() || Enumerable.Range(0, 3).Any(GetMouseButtonDown); } }
-		public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out var v) ? v : 0f; }
+		public static float GetAxis(string axisName)
+		{
+			return axes.TryGetValue(axisName, out var v) ? v : bindings.TryGetValue(axisName, out var keys) && keys.Any(GetKey) ? 1f : 0f;
+		}
 	}
 
 	public struct Resolution
