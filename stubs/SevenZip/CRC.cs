@@ -1,14 +1,11 @@
 // A small replacement for the CRC class and CoderPropID enum of the outside 7-Zip LZMA SDK
 // (namespace SevenZip), written from this project's callers in src/. CRC.CalculateDigest is the
 // standard CRC-32 (reflected polynomial 0xEDB88320, start 0xFFFFFFFF, final XOR), the same value
-// as PHP's crc32; CoderPropID is the SDK's list, named by src/SevenZip/LzmaDecoder.cs.
+// as PHP's crc32; CoderPropID is only named, by src/SevenZip/LzmaDecoder.cs.
 namespace SevenZip
 {
 	public enum CoderPropID
 	{
-		DefaultProp = 0, DictionarySize, UsedMemorySize, Order, BlockSize, PosStateBits,
-		LitContextBits, LitPosBits, NumFastBytes, MatchFinder, MatchFinderCycles,
-		NumPasses, Algorithm, NumThreads, EndMarker
 	}
 
 	public static class CRC
