@@ -16,7 +16,6 @@ public class GifMaker : MonoBehaviour
 {
     public class GifRecordOptions
     {
-        internal readonly Camera camera;
         internal readonly float interval;
         internal readonly Rect captureRect;
         internal readonly int width;
@@ -31,7 +30,6 @@ public class GifMaker : MonoBehaviour
         public GifRecordOptions(Camera camera, float interval, Rect captureRect, int width, int height,
             Action onStartFrame, Action onEndFrame)
         {
-            this.camera = camera;
             this.interval = interval;
             this.captureRect = captureRect;
             this.width = width;
