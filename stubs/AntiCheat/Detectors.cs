@@ -23,7 +23,6 @@ namespace CodeStage.AntiCheat.Detectors
     {
         public UnityEvent detectionEvent = new UnityEvent();
 
-        private bool detecting;
         private bool detected;
         private HashSet<string> trusted;
         private string[] shippedFolders;
@@ -31,16 +30,6 @@ namespace CodeStage.AntiCheat.Detectors
 
         void Start()
         {
-            StartDetection();
-        }
-
-        public void StartDetection()
-        {
-            if (detecting || detected)
-            {
-                return;
-            }
-            detecting = true;
             trusted = new HashSet<string>(StringComparer.Ordinal);
             var list = AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string;
             if (list != null)
@@ -100,7 +89,6 @@ namespace CodeStage.AntiCheat.Detectors
                 return;
             }
             detected = true;
-            detecting = false;
             AppDomain.CurrentDomain.AssemblyLoad -= OnAssemblyLoad;
             UnityEngine.Debug.LogWarning("InjectionDetector: assembly injected: " + injected);
             detectionEvent.Invoke();
@@ -108,40 +96,22 @@ namespace CodeStage.AntiCheat.Detectors
     }
 
     /// <summary>
-    /// Every interval (seconds of wall-clock time) compares how far Environment.TickCount64 and the
-    /// Stopwatch moved against DateTime.UtcNow. A counter more than 500 ms ahead is a false
-    /// positive; more than maxFalsePositives of them without coolDown clean checks in between is a
-    /// detection.
+    /// Every second of wall-clock time compares how far Environment.TickCount64 and the Stopwatch
+    /// moved against DateTime.UtcNow. A counter more than 500 ms ahead is a detection.
     /// </summary>
     public class SpeedHackDetector : MonoBehaviour
     {
         private const double ThresholdMs = 500;
 
         public UnityEvent detectionEvent = new UnityEvent();
-        public float interval = 1f;
-        public int maxFalsePositives = 3;
-        public int coolDown = 30;
 
-        private bool detecting;
         private bool detected;
-        private int falsePositives;
-        private int cleanChecks;
         private DateTime lastWall;
         private long lastTicks;
         private long lastStopwatch;
 
         void Start()
         {
-            StartDetection();
-        }
-
-        public void StartDetection()
-        {
-            if (detecting || detected)
-            {
-                return;
-            }
-            detecting = true;
             Mark();
         }
 
@@ -154,12 +124,12 @@ namespace CodeStage.AntiCheat.Detectors
 
         void Update()
         {
-            if (!detecting)
+            if (detected)
             {
                 return;
             }
             double wallMs = (DateTime.UtcNow - lastWall).TotalMilliseconds;
-            if (wallMs < interval * 1000)
+            if (wallMs < 1000)
             {
                 return;
             }
@@ -169,20 +139,9 @@ namespace CodeStage.AntiCheat.Detectors
 
             if (ticksMs - wallMs > ThresholdMs || stopwatchMs - wallMs > ThresholdMs)
             {
-                falsePositives++;
-                cleanChecks = 0;
-                if (falsePositives > maxFalsePositives)
-                {
-                    detected = true;
-                    detecting = false;
-                    UnityEngine.Debug.LogWarning("SpeedHackDetector: speed hack detected");
-                    detectionEvent.Invoke();
-                }
-            }
-            else if (falsePositives > 0 && ++cleanChecks >= coolDown)
-            {
-                falsePositives = 0;
-                cleanChecks = 0;
+                detected = true;
+                UnityEngine.Debug.LogWarning("SpeedHackDetector: speed hack detected");
+                detectionEvent.Invoke();
             }
         }
     }

@@ -6,7 +6,7 @@ using System;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
-	public struct ObscuredInt : IEquatable<ObscuredInt>
+	public struct ObscuredInt
 	{
 		static int cryptoKey = 444444;
 
@@ -27,13 +27,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static implicit operator int(ObscuredInt value) { return value.Decrypt(); }
 		public static ObscuredInt operator ++(ObscuredInt input) { return new ObscuredInt(input.Decrypt() + 1); }
 
-		public bool Equals(ObscuredInt other) { return Decrypt() == other.Decrypt(); }
-		public override bool Equals(object obj) { return obj is ObscuredInt o && Equals(o); }
-		public override int GetHashCode() { return Decrypt().GetHashCode(); }
 		public override string ToString() { return Decrypt().ToString(); }
 	}
 
-	public struct ObscuredULong : IEquatable<ObscuredULong>, IFormattable
+	public struct ObscuredULong : IFormattable
 	{
 		static ulong cryptoKey = 444442;
 
@@ -51,9 +48,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static implicit operator ObscuredULong(ulong value) { return new ObscuredULong(value); }
 		public static implicit operator ulong(ObscuredULong value) { return value.Decrypt(); }
 
-		public bool Equals(ObscuredULong other) { return Decrypt() == other.Decrypt(); }
-		public override bool Equals(object obj) { return obj is ObscuredULong o && Equals(o); }
-		public override int GetHashCode() { return Decrypt().GetHashCode(); }
 		public override string ToString() { return Decrypt().ToString(); }
 		public string ToString(string format, IFormatProvider provider) { return Decrypt().ToString(format, provider); }
 	}
