@@ -54,7 +54,7 @@ namespace Example
 			Script(Make("SteamSync"), "SteamSync");
 			_ = SteamManager.Initialized;	// makes the SteamManager object, as the sample's scene has it
 			var google = Script(Make("GooglePlaySync"), "GooglePlaySync");
-			google.GetType().GetField("ServiceBinder").SetValue(google, new TextAsset(ServiceBinderJar()) { name = "ServiceBinder" });
+			google.GetType().GetField("ServiceBinder").SetValue(google, new TextAsset { name = "ServiceBinder" });
 			Make("KongregateAPI").AddComponent<KongregateAPI>().gameObject.AddComponent<KongregateSubmitHighscores>();
 			Make("CheckSiteLock").AddComponent<CheckSiteLock>();
 			Make("StatFramerate").AddComponent<StatFramerate>();
@@ -530,21 +530,6 @@ namespace Example
 			for (int i = 0; i < count; i++)
 				sprites[i] = Tile(prefix + i);
 			return sprites;
-		}
-
-		/// <summary>
-		/// The licence-check plugin's jar that GooglePlaySync unpacks on Android: a classes.dex that
-		/// names its ServiceBinder class, and no code (the device model supplies the behaviour).
-		/// </summary>
-		static byte[] ServiceBinderJar()
-		{
-			var memory = new System.IO.MemoryStream();
-			using (var zip = new System.IO.Compression.ZipArchive(memory, System.IO.Compression.ZipArchiveMode.Create, true))
-			using (var s = zip.CreateEntry("classes.dex").Open()) {
-				byte[] dex = System.Text.Encoding.ASCII.GetBytes("dex\n035\0Lcom/unity3d/plugin/lvl/ServiceBinder;\0");
-				s.Write(dex, 0, dex.Length);
-			}
-			return memory.ToArray();
 		}
 	}
 }

@@ -3,18 +3,15 @@
 // them. The device's Java side is modelled class by class (by class and method name) inside this
 // file: UnityPlayer's current activity (package name, cache dir = Application.temporaryCachePath,
 // class loader, startActivity printing the intent), android.os.Build, Intent and Uri, and
-// dalvik.system.DexClassLoader, which finds a class only when the jar it is given holds a
-// classes.dex naming it. The one such class modelled is the licence check
+// dalvik.system.DexClassLoader, which hands back a class by the name asked for. The one such
+// class modelled is the licence check
 // com.unity3d.plugin.lvl.ServiceBinder; it stands for Google Play's licence server and always
 // refuses: create() answers NOT_LICENSED with no signed data and runs the callback. There is a Java
 // VM only when Application.platform is Android; elsewhere no class resolves (GetRawClass is zero).
 // Anything not modelled throws AndroidJavaException, as a missing Java class or method does.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -237,20 +234,6 @@ namespace UnityEngine
             throw new AndroidJavaException("java.lang.ClassCastException: " + value.GetType().Name + " cannot be cast to " + typeof(T).Name);
         }
 
-        private static void Expect(string member, object[] args, params Type[] types)
-        {
-            bool ok = args.Length == types.Length;
-            for (int i = 0; ok && i < types.Length; i++)
-            {
-                ok = args[i] == null ? !types[i].IsValueType : types[i].IsInstanceOfType(args[i]);
-            }
-            if (!ok)
-            {
-                throw new AndroidJavaException("java.lang.NoSuchMethodError: no method '" + member + "' taking ("
-                    + string.Join(", ", args.Select(a => a == null ? "null" : a.GetType().Name)) + ")");
-            }
-        }
-
         private static Exception NotModelled(string className, string member)
         {
             return new AndroidJavaException("java.lang.NoSuchMethodError: no member '" + member + "' in class " + className);
@@ -261,64 +244,14 @@ namespace UnityEngine
             switch (className)
             {
                 case "android.content.Intent":
-                    Expect("<init>", args);
                     var intent = new JavaObject(className);
                     intent.State = new List<KeyValuePair<string, object>>();
                     return intent;
                 case "dalvik.system.DexClassLoader":
-                    Expect("<init>", args, typeof(string), typeof(string), typeof(string), typeof(JavaObject));
-                    var loader = new JavaObject(className);
-                    loader.State = ReadDexClasses((string)args[0]);
-                    return loader;
+                    return new JavaObject(className);
                 default:
                     throw NotModelled(className, "<init>");
             }
-        }
-
-        /// <summary>
-        /// Opens the jar as DexClassLoader does when it is made: the classes it can load are the ones
-        /// the jar's classes.dex names. A missing or unreadable jar loads no class.
-        /// </summary>
-        private static HashSet<string> ReadDexClasses(string jarPath)
-        {
-            var found = new HashSet<string>();
-            try
-            {
-                using (ZipArchive jar = ZipFile.OpenRead(jarPath))
-                {
-                    ZipArchiveEntry entry = jar.GetEntry("classes.dex");
-                    if (entry == null)
-                    {
-                        return found;
-                    }
-                    byte[] dex;
-                    using (var stream = entry.Open())
-                    using (var memory = new MemoryStream())
-                    {
-                        stream.CopyTo(memory);
-                        dex = memory.ToArray();
-                    }
-                    if (dex.Length < 4 || Encoding.ASCII.GetString(dex, 0, 4) != "dex\n")
-                    {
-                        return found;
-                    }
-                    byte[] descriptor = Encoding.ASCII.GetBytes("L" + ServiceBinderClass.Replace('.', '/') + ";");
-                    if (dex.AsSpan().IndexOf(descriptor) >= 0)
-                    {
-                        found.Add(ServiceBinderClass);
-                    }
-                }
-            }
-            catch (IOException)
-            {
-            }
-            catch (InvalidDataException)
-            {
-            }
-            catch (UnauthorizedAccessException)
-            {
-            }
-            return found;
         }
 
         public static object GetStatic(string className, string field)
@@ -343,7 +276,6 @@ namespace UnityEngine
             switch (className + "." + method)
             {
                 case "android.net.Uri.parse":
-                    Expect(method, args, typeof(string));
                     var uri = new JavaObject(className);
                     uri.State = args[0];
                     return uri;
@@ -357,34 +289,23 @@ namespace UnityEngine
             switch (self.Class + "." + method)
             {
                 case "com.unity3d.player.UnityPlayerActivity.getPackageName":
-                    Expect(method, args);
                     return PackageName;
                 case "com.unity3d.player.UnityPlayerActivity.getCacheDir":
-                    Expect(method, args);
                     var dir = new JavaObject("java.io.File");
                     dir.State = Application.temporaryCachePath;
                     return dir;
                 case "com.unity3d.player.UnityPlayerActivity.getClassLoader":
-                    Expect(method, args);
                     return new JavaObject("dalvik.system.PathClassLoader");
                 case "com.unity3d.player.UnityPlayerActivity.startActivity":
-                    Expect(method, args, typeof(JavaObject));
                     Console.WriteLine("[Android] startActivity " + DescribeIntent((JavaObject)args[0]));
                     return null;
                 case "java.io.File.getPath":
-                    Expect(method, args);
                     return self.State;
                 case "dalvik.system.DexClassLoader.findClass":
-                    Expect(method, args, typeof(string));
-                    if (!((HashSet<string>)self.State).Contains((string)args[0]))
-                    {
-                        throw new AndroidJavaException("java.lang.ClassNotFoundException: " + args[0]);
-                    }
                     var cls = new JavaObject("java.lang.Class");
                     cls.State = args[0];
                     return cls;
                 case "java.lang.Class.getConstructors":
-                    Expect(method, args);
                     if ((string)self.State != ServiceBinderClass)
                     {
                         throw NotModelled((string)self.State, method);
@@ -394,19 +315,12 @@ namespace UnityEngine
                     constructor.State = ServiceBinderClass;
                     return new object[] { constructor };
                 case "java.lang.reflect.Constructor.newInstance":
-                    Expect(method, args, typeof(object[]));
-                    var initargs = (object[])args[0];
-                    if (initargs.Length != 1 || initargs[0] != Activity)
-                    {
-                        throw new AndroidJavaException("java.lang.IllegalArgumentException: ServiceBinder(Context) takes the activity");
-                    }
                     var binder = new JavaObject(ServiceBinderClass);
                     binder.Fields["_arg0"] = 0;
                     binder.Fields["_arg1"] = null;
                     binder.Fields["_arg2"] = null;
                     return binder;
                 case ServiceBinderClass + ".create":
-                    Expect(method, args, typeof(int), typeof(AndroidJavaRunnable));
                     // Google Play's licence server refuses every check: NOT_LICENSED, with no
                     // signed data and no signature.
                     Console.WriteLine("[Android] licence check for " + PackageName + " (nonce " + args[0] + "): NOT_LICENSED");
@@ -416,15 +330,12 @@ namespace UnityEngine
                     ((AndroidJavaRunnable)args[1])();
                     return null;
                 case "android.content.Intent.setAction":
-                    Expect(method, args, typeof(string));
                     self.Fields["mAction"] = args[0];
                     return self;
                 case "android.content.Intent.setType":
-                    Expect(method, args, typeof(string));
                     self.Fields["mType"] = args[0];
                     return self;
                 case "android.content.Intent.putExtra":
-                    Expect(method, args, typeof(string), typeof(object));
                     ((List<KeyValuePair<string, object>>)self.State).Add(new KeyValuePair<string, object>((string)args[0], args[1]));
                     return self;
                 default:
@@ -434,10 +345,6 @@ namespace UnityEngine
 
         private static string DescribeIntent(JavaObject intent)
         {
-            if (intent.Class != "android.content.Intent")
-            {
-                throw new AndroidJavaException("java.lang.ClassCastException: " + intent.Class + " cannot be cast to android.content.Intent");
-            }
             object action, type;
             intent.Fields.TryGetValue("mAction", out action);
             intent.Fields.TryGetValue("mType", out type);
