@@ -78,21 +78,13 @@ namespace GameServer
 
 		public void Start()
 		{
-			for (int attempt = 0; ; attempt++) {
-				int port = options.Port != 0 ? options.Port : FreePort();
-				var l = new HttpListener();
-				l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-				try {
-					l.Start();
-					listener = l;
-					Port = port;
-					break;
-				} catch (HttpListenerException) when (options.Port == 0 && attempt < 10) {
-					l.Close();	// someone took the free port in between; try another
-				}
-			}
-			HttpListener started = listener;
-			loop = Task.Run(() => Loop(started));
+			int port = options.Port != 0 ? options.Port : FreePort();
+			var l = new HttpListener();
+			l.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			l.Start();
+			listener = l;
+			Port = port;
+			loop = Task.Run(() => Loop(l));
 		}
 
 		public void Stop()
@@ -287,12 +279,6 @@ namespace GameServer
 			"listShop", "getOffersToShowPlayerIngame", "canReceiveDrop", "executeItemDrop", "getSubList",
 			"blueprintDownload", "addStat", "addStatPoint", "steamSync", "googlePlaySync" };
 
-		static string HashPassword(string password, string salt)
-		{
-			return Convert.ToHexString(Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password ?? ""),
-				Convert.FromHexString(salt), 100000, HashAlgorithmName.SHA256, 32));
-		}
-
 		Account FindByName(string name)
 		{
 			return state.Accounts.FirstOrDefault(a => string.Equals(a.Username, name, StringComparison.OrdinalIgnoreCase));
@@ -307,9 +293,8 @@ namespace GameServer
 				return Fail("That username is already taken.");
 			if (f["legal"] != "1")
 				return Fail("You must accept the terms of use to register.");
-			string salt = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
 			var a = new Account {
-				UserID = state.NextUserID++, Username = name, PasswordSalt = salt, PasswordHash = HashPassword(f["passwordRaw"], salt),
+				UserID = state.NextUserID++, Username = name, Password = f["passwordRaw"],
 				Email = f["email"], Newsletter = f["newsletter"] == "1", RegisteredUtc = DateTime.UtcNow, ShardID = 1,
 				DropTimerStartUtc = DateTime.UtcNow };
 			state.Accounts.Add(a);
@@ -320,7 +305,7 @@ namespace GameServer
 		JsonObject Login(NameValueCollection f)
 		{
 			Account a = FindByName((f["username"] ?? "").Trim());
-			if (a == null || HashPassword(f["passwordRaw"], a.PasswordSalt) != a.PasswordHash)
+			if (a == null || a.Password != f["passwordRaw"])
 				return Fail("Wrong username or password.");
 			a.Token ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 			a.DropTimerStartUtc = DateTime.UtcNow;

@@ -30,14 +30,11 @@ namespace GameServer
 			return JsonSerializer.Deserialize<ServerState>(File.ReadAllText(path), Options) ?? new ServerState();
 		}
 
-		/// <summary>Written to a temporary file first, so a crash never leaves half a state file.</summary>
 		public static void Write(string path, string json)
 		{
 			string dir = Path.GetDirectoryName(Path.GetFullPath(path));
 			Directory.CreateDirectory(dir);
-			string tmp = path + ".tmp";
-			File.WriteAllText(tmp, json);
-			File.Move(tmp, path, true);
+			File.WriteAllText(path, json);
 		}
 	}
 
@@ -45,8 +42,7 @@ namespace GameServer
 	{
 		public int UserID { get; set; }
 		public string Username { get; set; }
-		public string PasswordSalt { get; set; }
-		public string PasswordHash { get; set; }
+		public string Password { get; set; }
 		public string Email { get; set; }
 		public bool Newsletter { get; set; }
 		public DateTime RegisteredUtc { get; set; }
