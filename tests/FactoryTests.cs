@@ -185,6 +185,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ScannerTurnsSandIntoDataThatThePrinterPrintsAsSand()
+		{
+			using var game = FloorPlay.Started();
+			FloorPlay.Cash = 10_000;
+			BuyWindow.GetInstance().unlockBuyOption("3D Scanner");
+			BuyWindow.GetInstance().unlockBuyOption("3D Printer");
+			BuyWindow.GetInstance().unlockBuyOption("1x Sand");
+			// The scanner sends its data south, onto the printer, which prints further south.
+			FloorPlay.Buy(game, "3D Scanner", 19.36f, 17.76f);
+			FloorPlay.Buy(game, "3D Printer", 19.36f, 17.44f);
+			FloorPlay.Buy(game, "1x Sand", 19.36f, 17.76f);
+			var bought = Assert.Single(FloorPlay.Loose());
+			game.Run("wait 1.5");
+			// Scanned into data (the bought sand is gone), which the printer prints at once as new sand.
+			Assert.Empty(FloorPlay.Placed<DataEntity>());
+			var printed = Assert.Single(FloorPlay.Loose());
+			Assert.NotSame(bought, printed);
+			Assert.Equal(Resource.ResourceType.Sand, printed.type);
+			Assert.True(printed.transform.position.y < 17.44f, "printed south: " + printed.transform.position);
+		}
+
+		[Fact]
+		public void ACodeTypedInTheBuyWindowOfADebugBuildSetsTheCash()
+		{
+			using var game = FloorPlay.Started();
+			game.Run("click MenuButton Buy");
+			foreach (string key in new[] { "K", "A", "S", "H", "P", "L", "X" })
+				game.Run("key " + key);
+			// KASHPLX; a release build ignores what is typed.
+			Assert.Equal(Debug.isDebugBuild ? 99_999_999UL : 1000UL, FloorPlay.Cash);
+		}
+
+		[Fact]
 		public void ExpandingTheFactoryChargesTheShownCostAndAddsACell()
 		{
 			using var game = FloorPlay.Started();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -189,14 +190,49 @@ namespace Tests
 			Assert.Contains("(You have 0 CC)", Panel(game, "ItemDetailsPanel"));
 		}
 
+		[Fact]
+		public void AModOnTheServerIsDownloadedCountedAndCraftedByItsRecipe()
+		{
+			var serverOptions = new GameServer.ServerOptions();
+			// On Android the game keeps its mods in its own cache folder, which is this game's.
+			using var game = Game.Online(new Example.Options { Platform = "Android" }, serverOptions);
+			serverOptions.ModsFolder = Directory.CreateDirectory(Path.Combine(game.Dir, "mods")).FullName;
+			File.WriteAllText(Path.Combine(serverOptions.ModsFolder, "hammer.json"),
+				"{\"id\": 3, \"image\": \"AA==\", \"name\": \"Hammer\", \"value\": 500, \"techAge\": 1, \"input1\": \"Copper\"}");
+			Register(game);
+			game.Run("wait 1");
+			game.Run("click MenuButton Options");
+			Assert.Contains("Resource Mods loaded: 1", game.Run("show"));
+			game.Run("click MenuButton Options");
+
+			game.Run("hold Pan Up 1 0.3");
+			game.Run("scroll 1");
+			game.Run("wait 1");
+			FloorPlay.Buy(game, "One input machine", 19.36f, 17.44f);
+			FloorPlay.Drop(Resource.ResourceType.Copper, 19.04f, 17.44f);
+			game.Run("wait 2");
+			var made = Assert.Single(FloorPlay.Loose());
+			Assert.Equal("Hammer", Resource.getResourceDisplayName(made.type, true));
+		}
+
+		[Fact]
+		public void ALevelUpIsRecordedOnTheServer()
+		{
+			using var game = Game.Online();
+			int user = Register(game);
+			game.Run("hold Pan Up 1 0.3");
+			game.Run("wait 1");
+			var stat = Assert.Single(game.ServerState().Accounts.Single().Records, r => r.Action == "addStat");
+			Assert.Equal("Progression UP: 1 Prestige: 0", stat.Fields["flag"]);
+			Assert.Equal(user.ToString(), stat.Fields["userID"]);
+		}
+
 		// ---- helpers ----
 
 		/// <summary>Registers a new account through the register form (which logs in); returns its user id.</summary>
 		static int Register(Game game)
 		{
-			foreach (string line in new[] { "wait 0.2", "type RegisterUsername comrade", "wait 0.1", "type RegisterPassword secret",
-				"type RegisterConfirm secret", "wait 0.1", "toggle Legal on", "click Register", "wait 0.5" })
-				game.Run(line);
+			Steps.Register(game, "comrade");
 			Assert.True(GameManager.getInstance().userID > 0);
 			return GameManager.getInstance().userID;
 		}

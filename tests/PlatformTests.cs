@@ -15,10 +15,10 @@ namespace Tests
 		public void OnlineSteamClientSendsItsTicketToTheServer()
 		{
 			using var game = Game.Online();
-			Register(game);
+			Steps.Register(game, "comrade");
 			game.Run("wait 1");
 			Assert.False(GameManager.getInstance().getOffline());
-			var sync = State(game).Accounts.Single().Records.Single(r => r.Action == "steamSync");
+			var sync = game.ServerState().Accounts.Single().Records.Single(r => r.Action == "steamSync");
 			Assert.Matches("^([0-9A-F]{2})+$", sync.Fields["steamTicket"]);
 		}
 
@@ -65,12 +65,12 @@ namespace Tests
 			}
 			Assert.Equal("OK", status.text);
 
-			string file = Path.Combine(Application.persistentDataPath, "MarchOfIndustry-0.gif");
+			string file = Assert.Single(Directory.GetFiles(Application.persistentDataPath, "*-0.gif"));
 			var info = GifDecoder.ReadInfo(File.ReadAllBytes(file));
 			Assert.Equal((400, 260), (info.Width, info.Height));
 			Assert.InRange(info.FrameCount, 15, 25);	// a frame every 0.1 s
 			Assert.Contains("[Android] startActivity Intent { act=android.intent.action.SEND typ=image/gif", console.Text);
-			Assert.Contains("MarchOfIndustry-0.gif", console.Text.Split('\n').Single(l => l.Contains("startActivity")));
+			Assert.Contains(Path.GetFileName(file), console.Text.Split('\n').Single(l => l.Contains("startActivity")));
 		}
 
 		[Fact]
@@ -78,11 +78,11 @@ namespace Tests
 		{
 			using var console = new ConsoleCapture();
 			using var game = Game.Online(new Example.Options { Platform = "Android" });
-			Register(game);
+			Steps.Register(game, "comrade");
 			game.Run("wait 1");
 			Assert.False(GameManager.getInstance().getOffline());
 			Assert.Contains("Google Play license server response received - response code: 1 ", console.Text);
-			Assert.DoesNotContain(State(game).Accounts.Single().Records, r => r.Action == "googlePlaySync");
+			Assert.DoesNotContain(game.ServerState().Accounts.Single().Records, r => r.Action == "googlePlaySync");
 		}
 
 		[Fact]
@@ -136,29 +136,12 @@ namespace Tests
 			typeof(KongregateAPI).GetProperty("Connected").SetValue(null, false);
 		}
 
-		static void Register(Game game)
-		{
-			game.Run("wait 0.2");
-			game.Run("type RegisterUsername comrade");
-			game.Run("wait 0.1");
-			game.Run("type RegisterPassword secret");
-			game.Run("type RegisterConfirm secret");
-			game.Run("wait 0.1");
-			game.Run("toggle Legal on");
-			game.Run("click Register");
-		}
-
 		static void Place(Game game, string item, string at)
 		{
 			game.Run("click " + item);
 			game.Run("mouse " + at);
 			game.Run("down 0");
 			game.Run("up 0");
-		}
-
-		static GameServer.ServerState State(Game game)
-		{
-			return GameServer.ServerState.Load(Path.Combine(game.Dir, "server-state.json"));
 		}
 
 		static GameObject Scene(string name)

@@ -76,6 +76,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheVolumeSetInOptionsComesBackFromTheSave()
+		{
+			using var game = Game.Offline();
+			game.Run("wait 2");
+			game.Run("click Popup OK");
+			game.Run("click MenuButton Options");
+			game.Run("type Volume 0.3");
+			game.Run("click Save");
+			game.Run("wait 0.5");
+
+			game.Start();
+			game.Run("wait 2");
+			game.Run("click Popup OK");
+			game.Run("click MenuButton Options");
+			Assert.Contains("Volume: 0.3", game.Run("show"));
+			Assert.Equal(0.3f, AudioListener.volume);
+		}
+
+		[Fact]
 		public void SaveAndQuitQuitsOnlyAfterTheUploadIsConfirmed()
 		{
 			using var game = Game.Online();

@@ -15,6 +15,7 @@ namespace Tests
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		public GameServer.Server Server { get; private set; }
 		public Commands Commands { get; private set; }
+		string statePath;
 
 		Game() { Directory.CreateDirectory(Dir); }
 
@@ -34,6 +35,7 @@ namespace Tests
 		{
 			serverOptions.Port = 0;
 			serverOptions.StatePath ??= Path.Combine(Dir, "server-state.json");
+			statePath = serverOptions.StatePath;
 			Server = new GameServer.Server(serverOptions);
 			Server.Start();
 		}
@@ -51,6 +53,9 @@ namespace Tests
 		}
 
 		public string Run(string line) { return Commands.Run(line); }
+
+		/// <summary>The server stand-in's state as last written to its file.</summary>
+		public GameServer.ServerState ServerState() { return GameServer.ServerState.Load(statePath); }
 
 		public void Dispose()
 		{
