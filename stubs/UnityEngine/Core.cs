@@ -270,7 +270,6 @@ namespace UnityEngine
 
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 		public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
-		public void Translate(Vector3 delta) { position = position + delta; }
 	}
 
 	public class RectTransform : Transform

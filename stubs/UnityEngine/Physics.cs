@@ -74,11 +74,10 @@ namespace UnityEngine
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity;
-		public float mass = 1f;
 		public float drag;
 
 		/// <summary>A force over one fixed step, as the engine's default force mode.</summary>
-		public void AddForce(Vector2 force) { velocity += force / mass * Time.fixedDeltaTime; }
+		public void AddForce(Vector2 force) { velocity += force * Time.fixedDeltaTime; }
 	}
 
 	public struct RaycastHit2D

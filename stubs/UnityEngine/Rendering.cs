@@ -7,7 +7,6 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 
 		public static Camera main
@@ -87,14 +86,11 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public bool isPlaying { get; private set; }
-		/// <summary>Host side: the clips played, in order.</summary>
-		public readonly List<string> Played = new List<string>();
 
-		public void PlayOneShot(AudioClip c) { if (c != null) Played.Add(c.name); }
-		public void PlayOneShot(AudioClip c, float volumeScale) { PlayOneShot(c); }
-		public void Play() { isPlaying = true; if (clip != null) Played.Add(clip.name); }
-		public void Stop() { isPlaying = false; }
+		public void PlayOneShot(AudioClip c) { }
+		public void PlayOneShot(AudioClip c, float volumeScale) { }
+		public void Play() { }
+		public void Stop() { }
 	}
 
 	public static class AudioListener
@@ -105,28 +101,24 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		public float normalizedTime;
-		internal string stateName;
-		public bool IsName(string name) { return stateName == name; }
 	}
 
-	/// <summary>Records the state played and the triggers set; a state's clip is one second long.</summary>
+	/// <summary>Records when a state was played and the triggers set (the pusher arm reads them); a state's clip is one second long.</summary>
 	public class Animator : Behaviour
 	{
-		public string CurrentState { get; private set; }
 		public readonly List<string> Triggers = new List<string>();
 		float startTime, startOffset;
 
 		public void Play(string stateName) { Play(stateName, -1, 0f); }
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
-			CurrentState = stateName;
 			startOffset = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
 			startTime = Time.time;
 		}
 		public void SetTrigger(string name) { Triggers.Add(name); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
 		{
-			return new AnimatorStateInfo { normalizedTime = startOffset + (Time.time - startTime), stateName = CurrentState };
+			return new AnimatorStateInfo { normalizedTime = startOffset + (Time.time - startTime) };
 		}
 	}
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime = 0.02f;
 		public static float fixedTime { get { return time; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static int frameCount { get { return Engine.FrameCount; } }
 
 		internal static void Advance(float step)
 		{
@@ -39,12 +38,10 @@ namespace UnityEngine
 #else
 		public static bool isDebugBuild { get { return false; } }
 #endif
-		public static event Action<string> Logged;
 		static void Write(string prefix, object message)
 		{
 			string text = prefix + message;
 			Console.WriteLine(text);
-			Logged?.Invoke(text);
 		}
 		public static void Log(object message) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
@@ -112,9 +109,9 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4,
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3,
 		WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13,
-		LinuxEditor = 16, WebGLPlayer = 17,
+		LinuxEditor = 16,
 	}
 
 	public enum SystemLanguage
@@ -198,14 +195,11 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-		RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
-		Mouse0 = 323, Mouse1, Mouse2,
+		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Home = 278, F10 = 291,
+		RightShift = 303, LeftShift = 304,
 	}
 
 	public struct Touch
@@ -274,7 +268,7 @@ namespace UnityEngine
 
 	public struct Resolution
 	{
-		public int width, height, refreshRate;
+		public int width, height;
 	}
 
 	public static class Screen
@@ -282,7 +276,7 @@ namespace UnityEngine
 		public static int width { get; set; } = 1024;
 		public static int height { get; set; } = 768;
 		public static bool fullScreen { get; set; }
-		public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080 }; } }
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 

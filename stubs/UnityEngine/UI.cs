@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
 
 		// A listener bound to a component of the original is bound to the copy's component.
@@ -35,7 +33,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
 	}
 }
@@ -81,8 +78,7 @@ namespace UnityEngine.EventSystems
 
 	public enum EventTriggerType
 	{
-		PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-		Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel,
+		Drag, Scroll, InitializePotentialDrag, BeginDrag, EndDrag,
 	}
 
 	public class EventTrigger : MonoBehaviour
@@ -94,26 +90,18 @@ namespace UnityEngine.EventSystems
 			public TriggerEvent callback = new TriggerEvent();
 		}
 		public List<Entry> triggers = new List<Entry>();
-
-		/// <summary>Host side: delivers a pointer event as the event system would.</summary>
-		public void Raise(EventTriggerType type)
-		{
-			var data = new PointerEventData(EventSystem.current);
-			foreach (var e in triggers.ToArray()) if (e.eventID == type) e.callback.Invoke(data);
-		}
 	}
 }
 
 namespace UnityEngine.UI
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleLeft, MiddleCenter }
 
 	public class Graphic : Behaviour
 	{
 		public Color color = Color.white;
-		public float Alpha { get; private set; } = 1f;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Alpha = alpha; }
+		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
 	}
 
 	public class Text : Graphic
@@ -126,19 +114,16 @@ namespace UnityEngine.UI
 
 	public class Image : Graphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
 		public Sprite sprite;
 		public bool preserveAspect;
-		public Type type;
 	}
 
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor, disabledColor;
-		public float colorMultiplier, fadeDuration;
+		public Color normalColor;
 		public static ColorBlock defaultColorBlock
 		{
-			get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white, colorMultiplier = 1, fadeDuration = 0.1f }; }
+			get { return new ColorBlock { normalColor = Color.white }; }
 		}
 	}
 
