@@ -208,6 +208,7 @@ namespace Tests
 			game.Run("click MenuButton Options");
 
 			game.Run("hold Pan Up 1 0.3");
+			game.Run("wait 0.5");
 			game.Run("scroll 1");
 			game.Run("wait 1");
 			FloorPlay.Buy(game, "One input machine", 19.36f, 17.44f);
