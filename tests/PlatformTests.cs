@@ -27,20 +27,12 @@ namespace Tests
 		{
 			NewSession();
 			Steamworks.SteamUserStats.Achieved.Clear();
-			using var game = Game.Offline();
-			game.Run("wait 2");
-			game.Run("click Popup OK");
-			game.Run("hold Pan Up 1 0.3");
-			game.Run("wait 0.5");
-			game.Run("scroll 1");
-			game.Run("wait 1");
-			game.Run("click MenuButton Buy");
+			using var game = FloorPlay.Started();
 			// Sand -> Glass in the first machine, whose product lands in the second: Glass -> DiskLauncher.
-			Place(game, "One input machine", "19.2 19");
-			Place(game, "One input machine", "19.84 19");
+			FloorPlay.Buy(game, "One input machine", 19.2f, 19f, 19.84f, 19f);
 			Assert.Empty(Steamworks.SteamUserStats.Achieved);
 			game.Run("wait 1");	// the next goal unlocks sand
-			Place(game, "1x Sand", "18.88 19");
+			FloorPlay.Buy(game, "1x Sand", 18.88f, 19f);
 			game.Run("wait 3");
 			Assert.Contains("DiskLauncher", game.Run("objects"));
 			Assert.Contains("ACH_BUILD_WEAPON", Steamworks.SteamUserStats.Achieved);
@@ -135,14 +127,6 @@ namespace Tests
 		{
 			typeof(AchievementManager).GetField("achievementCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(KongregateAPI).GetProperty("Connected").SetValue(null, false);
-		}
-
-		static void Place(Game game, string item, string at)
-		{
-			game.Run("click " + item);
-			game.Run("mouse " + at);
-			game.Run("down 0");
-			game.Run("up 0");
 		}
 
 		static GameObject Scene(string name)
