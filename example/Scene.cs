@@ -80,6 +80,9 @@ namespace Example
 			foreach (string d in new[] { "NW", "N", "NE", "W", "C", "E", "SW", "S", "SE" })
 				names.Add("blue" + d);
 			floor.allSprites = names.ConvertAll(Tile).ToArray();
+			// Script execution order: the cursor runs after the other scripts, so the buy window reads
+			// a key before the cursor's Sell axis closes it.
+			Engine.ExecutionOrder[typeof(CursorPlacement)] = 100;
 			var cursor = Make("Cursor").AddComponent<CursorPlacement>();
 			cursor.gameObject.AddComponent<AudioSource>();
 			cursor.gameObject.AddComponent<SpriteRenderer>().sortingLayerName = "Cursor";

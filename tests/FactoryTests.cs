@@ -228,7 +228,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ACodeTypedInTheBuyWindowOfADebugBuildSetsTheCash()
+		public void CodesTypedInTheBuyWindowOfADebugBuildSetTheCashAndLogTheResources()
 		{
 			using var game = FloorPlay.Started();
 			game.Run("click MenuButton Buy");
@@ -236,6 +236,13 @@ namespace Tests
 				game.Run("key " + key);
 			// KASHPLX; a release build ignores what is typed.
 			Assert.Equal(Debug.isDebugBuild ? 99_999_999UL : 1000UL, FloorPlay.Cash);
+
+			// REPORTZ logs every resource type; its Z is also the Sell key, which then closes the window.
+			using var console = new ConsoleCapture();
+			foreach (string key in new[] { "R", "E", "P", "O", "R", "T", "Z" })
+				game.Run("key " + key);
+			Assert.Equal(Debug.isDebugBuild, console.Text.Contains("Full resource list (40 types, 0 mods):"));
+			Assert.False(Engine.SceneObjects.Single(o => o.name == "BuyPanel").activeSelf);
 		}
 
 		[Fact]

@@ -133,14 +133,5 @@ namespace Tests
 		{
 			return Engine.SceneObjects.Single(o => o.name == name);
 		}
-
-		sealed class ConsoleCapture : IDisposable
-		{
-			readonly TextWriter saved = Console.Out;
-			readonly StringWriter writer = new StringWriter();
-			public ConsoleCapture() { Console.SetOut(TextWriter.Synchronized(writer)); }
-			public string Text => writer.ToString();
-			public void Dispose() { Console.SetOut(saved); }
-		}
 	}
 }

@@ -64,4 +64,14 @@ namespace Tests
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
 		}
 	}
+
+	/// <summary>Collects what the game logs (Debug.Log writes to the console) while it lives.</summary>
+	sealed class ConsoleCapture : IDisposable
+	{
+		readonly TextWriter saved = Console.Out;
+		readonly StringWriter writer = new StringWriter();
+		public ConsoleCapture() { Console.SetOut(TextWriter.Synchronized(writer)); }
+		public string Text => writer.ToString();
+		public void Dispose() { Console.SetOut(saved); }
+	}
 }

@@ -287,6 +287,10 @@ namespace UnityEngine
 		internal static readonly List<Object> toDestroy = new List<Object>();
 		static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
 
+		/// <summary>The project's script execution order: scripts of a type listed here run after (higher) or
+		/// before (lower) the others, which run in the order their objects were made.</summary>
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
 		public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(o => !o.destroyed && !o.isAsset).ToList(); } }
 
 		public static void Reset()
@@ -345,7 +349,7 @@ namespace UnityEngine
 				if (!go.destroyed && go.activeInHierarchy)
 					foreach (var c in go.components.ToArray())
 						if (c is MonoBehaviour mb && !mb.destroyed) list.Add(mb);
-			return list;
+			return list.OrderBy(mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0).ToList();
 		}
 
 		internal static IEnumerable<Object> FindAll(Type type)
