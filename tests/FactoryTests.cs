@@ -242,7 +242,7 @@ namespace Tests
 			foreach (string key in new[] { "R", "E", "P", "O", "R", "T", "Z" })
 				game.Run("key " + key);
 			Assert.Equal(Debug.isDebugBuild, console.Text.Contains("Full resource list (40 types, 0 mods):"));
-			Assert.False(Engine.SceneObjects.Single(o => o.name == "BuyPanel").activeSelf);
+			Assert.False(UIManager.instance.buyPanel.activeSelf);
 		}
 
 		[Fact]
