@@ -406,10 +406,7 @@ namespace Example
 			Label(rate.transform, "RateText", "Enjoying the game? Please rate it!");
 			Button(rate.transform, "Rate Now", "Rate", rate.OnAgreeToRate, () => rate.gameObject.SetActive(false));
 			Button(rate.transform, "Rate Later", "Later", () => rate.gameObject.SetActive(false));
-			Button(optionsPanel.transform, "Leaderboards", "Leaderboards", () => {
-				UIManager.instance.popupPanel.SetActive(true);	// shown first, as popupAlert does
-				UIManager.instance.popupPanel.GetComponent<PopupInfoPanel>().ComingSoonPopup();
-			});
+			Button(optionsPanel.transform, "Leaderboards", "Leaderboards", popup.GetComponent<PopupInfoPanel>().ComingSoonPopup);
 
 			var tips = Make("ToolTipManager", c);
 			Make("TooltipText", Make("Tooltip", tips.transform).transform).AddComponent<Text>();

@@ -124,9 +124,8 @@ class ModSync : MonoBehaviour {
 	}
 
 	void SyncMod(int modID){
-		// When offline this returns without clearing currentlyDownloadingMod. Update then pops no
-		// more IDs, and the reload never fires.
-		if (GameManager.getInstance().getOffline ()) { return; }
+		// When offline the ID is dropped and the next one is popped, so the reload still fires.
+		if (GameManager.getInstance().getOffline ()) { currentlyDownloadingMod = false; return; }
 
 		//Bypass sync if we already have a local copy of a given subscribed mod
 		FileInfo fi = new FileInfo(ModSync.resourceModsFolder + Path.DirectorySeparatorChar + modID + ".resmod");

@@ -24,10 +24,10 @@ public class PopupInfoPanel : MonoBehaviour {
 	/// </summary>
 	public void Popup(string textToDisplay){
 		if (displayText == null) {
-			displayText = gameObject.GetComponentInChildren<Text> ();
+			displayText = gameObject.GetComponentInChildren<Text> (true);
 		}
 		if (scrollRect == null) {
-			scrollRect = gameObject.GetComponentInChildren<ScrollRect> ();
+			scrollRect = gameObject.GetComponentInChildren<ScrollRect> (true);
 		}
 
 		gameObject.SetActive (true);

@@ -37,10 +37,12 @@ public class SaveLoad : MonoBehaviour
 		if (!attemptedAutoload) {
 			attemptedAutoload = true;
 			
-			//Try local load
-			if (HasLocalSave ()) {
-				LoadGameLocal ();
-			} else {
+			// Read first, so a local save made before (or without) the startup comparison keeps
+			// the online save count stored beside it.
+			localCloudSaveNum = PlayerPrefs.GetInt ("cloudSaveNum");
+
+			//Try local load; an unreadable save starts a new game
+			if (!HasLocalSave () || !LoadGameLocal ()) {
 				NewGame();
 			}
 
@@ -1063,13 +1065,20 @@ public class SaveLoad : MonoBehaviour
 						
 
 						string gameStateJsonString = LZFCompression.DecompressString(file);
-						LoadGameFromString(gameStateJsonString);
+						// A save that fails to load puts the current game back, as on a mismatch.
+						string currentGameState = CurrentGameStateToString();
+						if(!LoadGameFromString(gameStateJsonString)){
+							LoadGameFromString(currentGameState);
+							UIManager.instance.popupAlert("Savefile could not be loaded.  Please try download again.");
+							UIManager.instance.cloudLoadPanel.SetActive(true);
+						}else{
 						
 						// The server count is adopted so the next comparison does not offer the
 						// same save again.
 						localCloudSaveNum = resultJson["numTimesSaved"].AsInt;
 						
 						GameManager.getInstance().attemptGoOnline();
+						}
 					}
 				}else{
 					if((string)resultJson["errorCode"] == "BAD_TOKEN"){

@@ -21,9 +21,8 @@ public class UITabNavigator : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Tab))
         {
-            // Reads the current selection directly, so something must already be selected when Tab
-            // is pressed.
-            Selectable next = (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
+            // With nothing selected there is no next entry, so the first entry is selected below.
+            Selectable next = system.currentSelectedGameObject == null ? null : (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
                 ? system.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnUp()
                 : system.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
 
@@ -38,8 +37,8 @@ public class UITabNavigator : MonoBehaviour
             }
             else
             {
-                // At the end of the chain, selection wraps to the first entry of
-                // Selectable.allSelectables.
+                // At the end of the chain, or with nothing selected, selection goes to the first
+                // entry of Selectable.allSelectables.
                 next = Selectable.allSelectables[0];
                 system.SetSelectedGameObject(next.gameObject);
             }

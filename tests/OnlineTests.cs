@@ -219,6 +219,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModsDownloadedBeforeTheGameGoesOfflineAreStillLoaded()
+		{
+			var serverOptions = new GameServer.ServerOptions();
+			using var game = Game.Online(new Example.Options { Platform = "Android" }, serverOptions);
+			serverOptions.ModsFolder = Directory.CreateDirectory(Path.Combine(game.Dir, "mods")).FullName;
+			foreach (var (id, name) in new[] { (3, "Hammer"), (4, "Saw") })
+				File.WriteAllText(Path.Combine(serverOptions.ModsFolder, name + ".json"),
+					"{\"id\": " + id + ", \"image\": \"AA==\", \"name\": \"" + name + "\", \"value\": 500, \"techAge\": 1, \"input1\": \"Copper\"}");
+			Steps.Register(game, "comrade", settle: false);
+			string mods = Path.Combine(Application.temporaryCachePath, "ResourceMods");
+			for (int frame = 0; frame < 100 && !(Directory.Exists(mods) && Directory.GetFiles(mods, "*.resmod").Length > 0); frame++)
+				game.Run("wait 0.05");
+			GameManager.getInstance().goOffline();	// the connection lost before the second download
+			game.Run("wait 1");
+			game.Run("click MenuButton Options");
+			Assert.Contains("Resource Mods loaded: 1", game.Run("show"));
+		}
+
+		[Fact]
 		public void ALevelUpIsRecordedOnTheServer()
 		{
 			using var game = Game.Online();

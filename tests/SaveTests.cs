@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -72,6 +74,51 @@ namespace Tests
 			game.Run("click Load Cloud Save");
 			game.Run("wait 0.5");
 			Assert.Equal(saved, State());
+			Assert.False(UIManager.instance.cloudLoadPanel.activeSelf);
+		}
+
+		[Fact]
+		public void ACloudSaveThatFailsToLoadKeepsTheCurrentGame()
+		{
+			using var game = Game.Online();
+			Steps.Register(game, "comrade");
+			PlaceAMachine(game);
+			string saved = State();
+			ClickInOptions(game, "Save");
+			// A newer cloud save that decompresses but does not load: its cash is not a number.
+			string file = LZFCompression.CompressString("{\"playerCash\": \"lots\"}");
+			var gm = GameManager.getInstance();
+			using (var http = new HttpClient())
+				http.PostAsync(gm.GetWebApiUrl(), new FormUrlEncodedContent(new Dictionary<string, string> {
+					["action"] = "saveGame", ["userID"] = gm.userID.ToString(), ["token"] = gm.authToken, ["shardID"] = gm.shardID.ToString(),
+					["saveData"] = file, ["checksum"] = GameServer.Server.Crc32(file) })).Result.EnsureSuccessStatusCode();
+
+			game.Start();
+			game.Run("wait 1");
+			game.Run("click Load Cloud Save");
+			game.Run("wait 0.5");
+			Assert.Equal(saved, State());
+			Assert.Contains("could not be loaded", Steps.Popup());
+			Assert.True(UIManager.instance.cloudLoadPanel.activeSelf);
+		}
+
+		[Fact]
+		public void ASaveMadeOfflineKeepsTheCloudSaveCountSoTheOlderCloudSaveIsNotOffered()
+		{
+			using var game = Game.Online();
+			Steps.Register(game, "comrade");
+			ClickInOptions(game, "Save");
+			game.Server.Stop();
+			game.Start();
+			game.Run("wait 1");
+			game.Run("click Popup OK");
+			Assert.True(GameManager.getInstance().getOffline());
+			ClickInOptions(game, "Save");
+
+			game.Server.Start();
+			game.Start();
+			game.Run("wait 1");
+			Assert.False(GameManager.getInstance().getOffline());
 			Assert.False(UIManager.instance.cloudLoadPanel.activeSelf);
 		}
 

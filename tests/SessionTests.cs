@@ -9,7 +9,7 @@ namespace Tests
 	/// <summary>The steps a player takes through the session panels, as typed commands.</summary>
 	static class Steps
 	{
-		public static void Register(Game game, string name, bool legal = true)
+		public static void Register(Game game, string name, bool legal = true, bool settle = true)
 		{
 			game.Run("wait 0.2");
 			game.Run("type RegisterUsername " + name);
@@ -19,7 +19,7 @@ namespace Tests
 			game.Run("wait 0.1");
 			game.Run("toggle Legal " + (legal ? "on" : "off"));
 			game.Run("click Register");
-			game.Run("wait 0.5");
+			if (settle) game.Run("wait 0.5");
 		}
 
 		/// <summary>From the register panel of a fresh start to the login panel, then a login.</summary>
@@ -52,6 +52,9 @@ namespace Tests
 		public void RegisteringLogsInAndShowsTheGame()
 		{
 			using var game = Game.Online();
+			game.Run("wait 0.2");
+			game.Run("key Tab");	// with nothing selected, Tab selects the form's first field
+			Assert.Equal("RegisterUsername", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name);
 			Steps.Register(game, "comrade");
 			var gm = GameManager.getInstance();
 			Assert.False(gm.getOffline());
@@ -59,6 +62,16 @@ namespace Tests
 			Assert.Equal(gm.authToken, PlayerPrefs.GetString("authToken"));
 			Assert.True(Steps.InGame());
 			Assert.False(UIManager.instance.registerPanel.activeSelf);
+		}
+
+		[Fact]
+		public void LeaderboardsInOptionsShowsThatTheyAreComingSoon()
+		{
+			using var game = Game.Online();
+			Steps.Register(game, "comrade");	// no popup has been shown yet
+			game.Run("click MenuButton Options");
+			game.Run("click Leaderboards");
+			Assert.Contains("not yet implemented", Steps.Popup());
 		}
 
 		[Fact]
