@@ -69,7 +69,7 @@ public class ShopPanel : MonoBehaviour
     public void LoadShopPage(ShopCategory shopCategory, int offset)
     {
         // Only one page request runs at a time; clicks during a load are dropped rather than
-        // queued.
+        // queued, and NextPage and PrevPage leave the offset as it is then.
         if (isLoadingShopPage)
         {
             return;
@@ -77,8 +77,6 @@ public class ShopPanel : MonoBehaviour
         UIManager.instance.ToggleWaitPanel(true);
         isLoadingShopPage = true;
 
-        // currentOffset has already been changed by NextPage or PrevPage even when this request is
-        // dropped.
         this.StartCoroutine(LoadShopPageCoroutine(shopCategory, offset));
     }
 
@@ -304,6 +302,7 @@ public class ShopPanel : MonoBehaviour
 
     public void NextPage()
     {
+        if (isLoadingShopPage) return;
         this.currentOffset += this.numberItemsToShowPerPage;
         LoadShopPage(this.currentCategory, this.currentOffset);
     }
@@ -311,6 +310,7 @@ public class ShopPanel : MonoBehaviour
     public void PrevPage()
     {
         // No lower bound here; the '<' cell only appears when the offset is above zero.
+        if (isLoadingShopPage) return;
         currentOffset -= this.numberItemsToShowPerPage;
         LoadShopPage(this.currentCategory, this.currentOffset);
     }

@@ -505,9 +505,9 @@ public class CursorPlacement : MonoBehaviour
                 if (spriteRenderer)
                 {
                     float distanceToThisObject = Vector2.Distance(spriteRenderer.transform.position, mouseLocation);
-                    // Uses >= so that, at an equal sorting order, a closer object can still take
-                    // the spot.
-                    if (spriteRenderer.sortingOrder >= topSortingOrder && distanceToThisObject < closestDistance && circledObject.transform.name != "Floor Tile")
+                    // A higher sorting order always takes the spot; at an equal order, a closer
+                    // object does.
+                    if ((spriteRenderer.sortingOrder > topSortingOrder || spriteRenderer.sortingOrder == topSortingOrder && distanceToThisObject < closestDistance) && circledObject.transform.name != "Floor Tile")
                     {
                         //priorize by sorting order first.  if anything non floor is here.  then grab the closest
                         topSortingOrder = spriteRenderer.sortingOrder;

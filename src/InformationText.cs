@@ -12,6 +12,7 @@ public class InformationText : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	    var textStr = String.Empty;
+	    var sellValueShown = false;
 
         // A zero-direction raycast from the mouse's world point returns the collider under the
         // cursor.
@@ -38,6 +39,7 @@ public class InformationText : MonoBehaviour {
                 if ( itemData )
                 {
                     textStr = textStr + " (" + S._("sell: {0} b", String.Format("{0:n0}", CursorPlacement.GetObjectSaleValue( hit.collider.gameObject) ) ) + ")";
+                    sellValueShown = true;
                 }
             }
 
@@ -48,9 +50,8 @@ public class InformationText : MonoBehaviour {
         textStr += String.Format("{0:n0}", GameManager.getInstance().cash);
         textStr += " b";
 
-        // The second line is left out while a sell value is shown, by testing for "sell" in the
-        // text; a localized sell string without that word would not hide it.
-        if( Progression.getInstance().timesPromoted > 0 && !textStr.Contains("sell") )
+        // The second line is left out while a sell value is shown.
+        if( Progression.getInstance().timesPromoted > 0 && !sellValueShown )
         {
             textStr += "\n" + S._("{0} nat'l spirit // wpn values: {1}", String.Format("{0:n0}", NationalSpirit.GetInstance().nationalSpirit), Progression.getInstance().AgeBoostsToString() );
         }

@@ -171,8 +171,7 @@ public class ItemDetailsPanel : MonoBehaviour {
 		// ----------  Prepare Use Item panel
 		if (quantityInInventory > 0 && useLabelText != null)
 		{
-			useText.text = S.
-			_("Unlock chests with keys to get a special factory items!");
+			useText.text = useLabelText;
 			useButton.gameObject.SetActive(true);
 			useText.gameObject.SetActive(true);
 		}
@@ -576,8 +575,10 @@ public class ItemDetailsPanel : MonoBehaviour {
 					}
 				}								
 			} 
-			finally
+			catch (System.Exception e)
 			{
+				Debug.Log("Caught exception: " + e.Message);
+				UIManager.instance.popupAlert(S._("Error communicating with server!") + "\n\nCould not parse JSON.  " + S._("Please double check you do not have any firewalls or internet safety filters enabled.") + "\n\nThis is the text returned from the server:\n" + request.text);
 			}
 		}
 	}

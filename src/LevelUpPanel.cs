@@ -55,8 +55,8 @@ public class LevelUpPanel : MonoBehaviour
 
     /// <summary>
     /// Chooses text, sound and duration by case: a plain expansion waits 5 s with the level-up
-    /// fanfare, tech ages 1 to 4 wait 8 s with the age-up fanfare, and 5 waits 5 s with the small
-    /// fanfare.
+    /// fanfare, tech ages 1 to 4 play the age-up fanfare and stay until closed, and 5 waits 5 s
+    /// with the small fanfare.
     /// </summary>
     IEnumerator panelShow(bool isAgeUp, int techAgeJustFinished)
     {
@@ -95,12 +95,12 @@ public class LevelUpPanel : MonoBehaviour
         // Stops Progression's current sound so the fanfare does not play over it.
         Progression.getInstance().stopSound();
         GetComponent<AudioSource>().PlayOneShot(audioClip);
-        background.sprite = timedBackground;
-        closeButton.gameObject.SetActive(false);
+        background.sprite = selfDismiss ? timedBackground : userdrivenBackground;
+        closeButton.gameObject.SetActive(!selfDismiss);
         yield return new WaitForSeconds(wait);
-        // The panel hides itself once the wait is over; deactivating the object also ends this
-        // coroutine.
-        gameObject.SetActive(false);
+        // A timed panel hides itself once the wait is over; deactivating the object also ends this
+        // coroutine. The others wait for the close button.
+        if (selfDismiss) gameObject.SetActive(false);
 
     }
 }

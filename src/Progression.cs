@@ -296,6 +296,8 @@ public class Progression : MonoBehaviour {
 								BuyWindow.GetInstance().unlockBuyOption("Inc Potato Wpn Value");
 							}
 							Stats.RecordStat("Progression UP: " + progressionLevel + " Prestige: " + timesPromoted);
+						} else {
+							goal = S._("Acquire 600,000b");
 						}
 						break;
 

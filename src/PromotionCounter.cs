@@ -43,7 +43,6 @@ public class PromotionCounter : MonoBehaviour {
 						prestigeIconDisplay.sprite = prestigeLevels[9];
 						prestigeTextDisplay.gameObject.SetActive(true);
 					}
-					prestigeTextDisplay.gameObject.SetActive(true);
 					// The level shown is one above the promotion count. For example, 1 promotion
 					// displays "Level 2".
 					prestigeTextDisplay.text = S._("Level {0}", (Progression.getInstance().timesPromoted + 1));

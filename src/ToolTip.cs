@@ -18,7 +18,7 @@ public class ToolTip : MonoBehaviour {
     /// Base tooltip text. ToolTipManager shows it while the pointer is over this object's 2D
     /// collider.
     /// </summary>
-    public string getText()
+    public virtual string getText()
     {
         return "DEFAULT";
     }
