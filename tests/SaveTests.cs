@@ -89,9 +89,9 @@ namespace Tests
 			string file = LZFCompression.CompressString("{\"playerCash\": \"lots\"}");
 			var gm = GameManager.getInstance();
 			using (var http = new HttpClient())
-				http.PostAsync(gm.GetWebApiUrl(), new FormUrlEncodedContent(new Dictionary<string, string> {
+				http.Send(new HttpRequestMessage(HttpMethod.Post, gm.GetWebApiUrl()) { Content = new FormUrlEncodedContent(new Dictionary<string, string> {
 					["action"] = "saveGame", ["userID"] = gm.userID.ToString(), ["token"] = gm.authToken, ["shardID"] = gm.shardID.ToString(),
-					["saveData"] = file, ["checksum"] = GameServer.Server.Crc32(file) })).Result.EnsureSuccessStatusCode();
+					["saveData"] = file, ["checksum"] = GameServer.Server.Crc32(file) }) }).EnsureSuccessStatusCode();
 
 			game.Start();
 			game.Run("wait 1");
