@@ -199,8 +199,7 @@ namespace Tests
 			// On Android the game keeps its mods in its own cache folder, which is this game's.
 			using var game = Game.Online(new Example.Options { Platform = "Android" }, serverOptions);
 			serverOptions.ModsFolder = Directory.CreateDirectory(Path.Combine(game.Dir, "mods")).FullName;
-			File.WriteAllText(Path.Combine(serverOptions.ModsFolder, "hammer.json"),
-				"{\"id\": 3, \"image\": \"AA==\", \"name\": \"Hammer\", \"value\": 500, \"techAge\": 1, \"input1\": \"Copper\"}");
+			ServeMod(serverOptions, 3, "Hammer");
 			Register(game);
 			game.Run("wait 1");
 			game.Run("click MenuButton Options");
@@ -224,9 +223,8 @@ namespace Tests
 			var serverOptions = new GameServer.ServerOptions();
 			using var game = Game.Online(new Example.Options { Platform = "Android" }, serverOptions);
 			serverOptions.ModsFolder = Directory.CreateDirectory(Path.Combine(game.Dir, "mods")).FullName;
-			foreach (var (id, name) in new[] { (3, "Hammer"), (4, "Saw") })
-				File.WriteAllText(Path.Combine(serverOptions.ModsFolder, name + ".json"),
-					"{\"id\": " + id + ", \"image\": \"AA==\", \"name\": \"" + name + "\", \"value\": 500, \"techAge\": 1, \"input1\": \"Copper\"}");
+			ServeMod(serverOptions, 3, "Hammer");
+			ServeMod(serverOptions, 4, "Saw");
 			Steps.Register(game, "comrade", settle: false);
 			string mods = Path.Combine(Application.temporaryCachePath, "ResourceMods");
 			for (int frame = 0; frame < 100 && !(Directory.Exists(mods) && Directory.GetFiles(mods, "*.resmod").Length > 0); frame++)
@@ -250,6 +248,13 @@ namespace Tests
 		}
 
 		// ---- helpers ----
+
+		/// <summary>Puts a mod, made from Copper in the first tech age, into the server stand-in's mods folder.</summary>
+		static void ServeMod(GameServer.ServerOptions serverOptions, int id, string name)
+		{
+			File.WriteAllText(Path.Combine(serverOptions.ModsFolder, name + ".json"),
+				"{\"id\": " + id + ", \"image\": \"AA==\", \"name\": \"" + name + "\", \"value\": 500, \"techAge\": 1, \"input1\": \"Copper\"}");
+		}
 
 		/// <summary>Registers a new account through the register form (which logs in); returns its user id.</summary>
 		static int Register(Game game)
