@@ -99,7 +99,7 @@ public class SaveLoad : MonoBehaviour
 
 
 			int gameSaveSizeCompressed = gameStateJsonString.Length;
-			float compressionRatio = 1 - (float)gameSaveSizeCompressed / (float)gameSaveSizeUncompressed;
+			float compressionRatio = 1 - (float)gameSaveSizeCompressed / gameSaveSizeUncompressed;
 
 
 
