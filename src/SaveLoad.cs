@@ -152,16 +152,16 @@ public class SaveLoad : MonoBehaviour
 		try {
 		
 			//Toggle backup, option "A" or option "B"
-			bool useOptionA = true;
+			bool slotAIsNewest = true;
 			// A pointer of 1 means slot A holds the newest save. With no pointer yet, this counts
 			// as A being newest, so the first save goes to B.
 			if (PlayerPrefs.HasKey (SAVE_GAME_PREFS_KEY_POINTER)) {
-				useOptionA = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
+				slotAIsNewest = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
 				
 			}
 
 			string prefKeyToUse = "";
-			if (useOptionA) {
+			if (slotAIsNewest) {
 				prefKeyToUse = SAVE_GAME_PREFS_KEY_B;
 			
 			} else {
@@ -193,7 +193,7 @@ public class SaveLoad : MonoBehaviour
 
 			// Stores 0 after writing B and 1 after writing A. LoadGameLocal reads the same
 			// mapping.
-			PlayerPrefs.SetInt (SAVE_GAME_PREFS_KEY_POINTER, Convert.ToInt32 (!useOptionA));
+			PlayerPrefs.SetInt (SAVE_GAME_PREFS_KEY_POINTER, Convert.ToInt32 (!slotAIsNewest));
 
 			// Keeps the last known online save count beside the local save, so the startup
 			// comparison can tell whether the server copy is newer.
@@ -320,9 +320,9 @@ public class SaveLoad : MonoBehaviour
 
 
 
-			bool useOptionA = true;
+			bool slotAIsNewest = true;
 			if (PlayerPrefs.HasKey (SAVE_GAME_PREFS_KEY_POINTER)) {
-				useOptionA = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
+				slotAIsNewest = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
 				
 			} else {
 				// No pointer means nothing was ever saved. The caller then starts a new game.
@@ -333,7 +333,7 @@ public class SaveLoad : MonoBehaviour
 
 
 			string prefKeyToUse = "";
-			if (useOptionA) {
+			if (slotAIsNewest) {
 				prefKeyToUse = SAVE_GAME_PREFS_KEY_A;
 				
 			} else {
@@ -367,9 +367,9 @@ public class SaveLoad : MonoBehaviour
 		try 
 		{
 				//Toggle backup, option "A" or option "B"
-				bool useOptionA = true;
+				bool slotAIsNewest = true;
 				if (PlayerPrefs.HasKey (SAVE_GAME_PREFS_KEY_POINTER)) {
-					useOptionA = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
+					slotAIsNewest = PlayerPrefs.GetInt (SAVE_GAME_PREFS_KEY_POINTER) == 1;
 					
 				} else {
 					return false;
@@ -378,7 +378,7 @@ public class SaveLoad : MonoBehaviour
 				
 
 				string prefKeyToUse = "";
-				if (useOptionA) {
+				if (slotAIsNewest) {
 					prefKeyToUse = SAVE_GAME_PREFS_KEY_A;
 					
 				} else {
