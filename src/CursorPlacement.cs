@@ -155,7 +155,7 @@ public class CursorPlacement : MonoBehaviour
             Input.GetMouseButtonUp(0))
         {
             //Place an item into the scene
-            if ((ulong)GameManager.getInstance().cash >= (ulong)(long)placementData["cost"].AsInt)
+            if ((ulong)GameManager.getInstance().cash >= (ulong)placementData["cost"].AsInt)
             {
                 string name = (string)placementData["prefab"];
                 GameObject newObject = (GameObject) Instantiate(Resources.Load(name), cursorPos, rotation);
@@ -180,10 +180,10 @@ public class CursorPlacement : MonoBehaviour
                 }
                 else
                 {
-                    AudioSource n = newObject.AddComponent<AudioSource>();
-                    n.volume = 0.1f;
+                    AudioSource newAudioSource = newObject.AddComponent<AudioSource>();
+                    newAudioSource.volume = 0.1f;
 
-                    n.PlayOneShot(Resources.Load<AudioClip>("SFX/ItemPlace"));
+                    newAudioSource.PlayOneShot(Resources.Load<AudioClip>("SFX/ItemPlace"));
                 }
                 if (name == "Entities/box")
                 {
@@ -263,9 +263,9 @@ public class CursorPlacement : MonoBehaviour
             {
                 // Both corners go from screen to world, so the overlap box is the same area the
                 // player dragged over.
-                Vector2 startScreenCoord = camera.ScreenToWorldPoint(sellDragStartScreenCoord);
-                Vector2 endScreenCoord = camera.ScreenToWorldPoint(Input.mousePosition);
-                Collider2D[] inRect = Physics2D.OverlapAreaAll(startScreenCoord, endScreenCoord);
+                Vector2 startWorldCoord = camera.ScreenToWorldPoint(sellDragStartScreenCoord);
+                Vector2 endWorldCoord = camera.ScreenToWorldPoint(Input.mousePosition);
+                Collider2D[] inRect = Physics2D.OverlapAreaAll(startWorldCoord, endWorldCoord);
 
                 // Only resources are sold from a rectangle; machines and boxes need a single
                 // click.
@@ -776,7 +776,7 @@ public class CursorPlacement : MonoBehaviour
             else if (data.resourceType != Resource.ResourceType.NotAResource) {
                 value = Resource.getResourceValue(data.resourceType);
             } else {
-                value = (int)data.machineValue;
+                value = data.machineValue;
             }
             return value;
         }
