@@ -59,7 +59,7 @@ public class Progression : MonoBehaviour {
 	private Dictionary<int, ObscuredInt> ageBoost;
 	private AudioClip smallFanfare;
 	/// <summary>
-	/// Unscaled time when level 4 began. The copper hint button waits SECS_TO_HIDE_COPPER_HINT
+	/// Unscaled time when level 4 began. The copper hint button waits SECS_TO_SHOW_COPPER_HINT
 	/// after this, and game speed changes do not shorten the wait.
 	/// </summary>
 	private float timeOfCopperGoalUnlock = 0f;
@@ -220,7 +220,7 @@ public class Progression : MonoBehaviour {
 
 							// After 180 unscaled seconds stuck on the copper goal, the hint button
 							// is shown, but only for players who have never been promoted.
-							if (Time.unscaledTime - timeOfCopperGoalUnlock >= SECS_TO_HIDE_COPPER_HINT) {
+							if (Time.unscaledTime - timeOfCopperGoalUnlock >= SECS_TO_SHOW_COPPER_HINT) {
 								if (timesPromoted == 0) {
 									MainMenuButtonToggler.instance.ShowMenuButton("MenuButton Hint");
 								}
@@ -471,7 +471,7 @@ public class Progression : MonoBehaviour {
 			// The prestige count and spirit total are copied out before NewGame, then written back
 			// afterwards.
 			int oldPrestige = timesPromoted;
-			ulong nsFinal = (ulong) NationalSpirit.GetInstance().nationalSpirit;
+			ulong nsFinal = NationalSpirit.GetInstance().nationalSpirit;
 
 			SaveLoad.NewGame();
 
@@ -541,9 +541,9 @@ public class Progression : MonoBehaviour {
 	/// The ageID must already exist in ageBoost, or the indexer throws.
 	/// </summary>
 	public void IncAgeBoost (int ageID) {
-		int t = ageBoost[ageID];
+		int boosts = ageBoost[ageID];
 		ageBoost.Remove(ageID);
-		ageBoost.Add(ageID, t + 1);
+		ageBoost.Add(ageID, boosts + 1);
 	}
 
 	public int GetAgeBoosts (int ageID) {
@@ -653,5 +653,5 @@ public class Progression : MonoBehaviour {
 
 	private const string PROMOTION_SOUND_PATH = "SFX/Vocals/Congratulations";
 	public const float AGE_BOOST_AMT = 0.3f;
-	private const float SECS_TO_HIDE_COPPER_HINT = 180f;
+	private const float SECS_TO_SHOW_COPPER_HINT = 180f;
 }
