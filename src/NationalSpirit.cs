@@ -15,7 +15,7 @@ public class NationalSpirit {
 	/// negative cash value cast to ulong would wrap around.
 	/// </summary>
 	public static ulong SpiritToCreditForThisPrestige(){
-		ulong totalSpirit = ((ulong)GameManager.getInstance ().cash) / (ulong)10000000;
+		ulong totalSpirit = ((ulong)GameManager.getInstance ().cash) / 10000000;
 		return totalSpirit;
 	}
 
