@@ -16,7 +16,7 @@ public class PromotePanel : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// Rebuilt every frame, so the spirit amount shown follows the live value.
-		string text = S._("Comrade, the Politburo is envious of your <b>overwhelming capitalistic success</b>!\n\n" +
+		string promoteText = S._("Comrade, the Politburo is envious of your <b>overwhelming capitalistic success</b>!\n\n" +
 			"They wish to take over operations of this factory so you can try a new challenge.  If you accept, they will allow you to start a new factory and you will gain " +
 			"<color=#79cb1cFF>{0} National Spirit</color>.  Plus, they won't send you to the gulag.\n\n", NationalSpirit.SpiritToCreditForThisPrestige().ToString());
 
@@ -24,9 +24,9 @@ public class PromotePanel : MonoBehaviour {
 		// unlock line is left out.
 		string nextPrestigeObject = S._(Progression.getInstance().GetNameOfNextPrestigeObject());
 		if (nextPrestigeObject != string.Empty) {
-			text += S._("You will also gain access to the <color=#79cb1cFF>{0}</color>.", nextPrestigeObject);
+			promoteText += S._("You will also gain access to the <color=#79cb1cFF>{0}</color>.", nextPrestigeObject);
 		}
 
-		promoteTextObject.text = text;
+		promoteTextObject.text = promoteText;
 	}
 }

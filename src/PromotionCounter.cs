@@ -13,8 +13,8 @@ public class PromotionCounter : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		Text text = GetComponent<Text>();
-		text.text = string.Empty;
+		Text counterText = GetComponent<Text>();
+		counterText.text = string.Empty;
 
 		StartCoroutine(WatchPromotion());
 	}
