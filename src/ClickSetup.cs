@@ -343,9 +343,9 @@ public class ShopItem : MonoBehaviour
             EventTrigger.Entry drag = new EventTrigger.Entry();
             drag.eventID = EventTriggerType.Drag;
             drag.callback.AddListener((eventData) => { bool callOnDrag = false;
-                Vector2 tempVec2 = (Vector2)Input.mousePosition - dragStart;
+                Vector2 dragDelta = (Vector2)Input.mousePosition - dragStart;
                 // Mostly vertical movement is treated as a scroll.
-                if (Mathf.Abs(tempVec2.y) > Mathf.Abs(tempVec2.x))
+                if (Mathf.Abs(dragDelta.y) > Mathf.Abs(dragDelta.x))
                 {
                     callOnDrag = true;
                 }
@@ -418,10 +418,10 @@ public class ShopItem : MonoBehaviour
                 AudioClip speechDecree = Resources.Load<AudioClip>("SFX/Vocals/ForZeMotherland");
                 CursorPlacement.PlaySoundViaUI(speechDecree);
 
-                Text text = GetComponentInChildren<Text>();
+                Text buyText = GetComponentInChildren<Text>();
                 // The label is rebuilt after a purchase, as the cost depends on the age boost that
                 // was just raised.
-                text.text = GetBuyItemText(itemData);
+                buyText.text = GetBuyItemText(itemData);
             }
             else
             {
