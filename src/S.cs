@@ -39,7 +39,7 @@ class S
             {
                 // write the po / mo files out to the application data directory
                 // Extract file from APK
-                String[] sa = {
+                String[] localeFiles = {
                                   "Locale/de_DE/LC_MESSAGES/MOI.mo",
                                   "Locale/es_ES/LC_MESSAGES/MOI.mo",
                                   "Locale/fr_FR/LC_MESSAGES/MOI.mo",
@@ -54,17 +54,17 @@ class S
                                   "Locale/ru_RU/LC_MESSAGES/MOI.po"
                               };
                 // Prefix shared by the extracted file paths and the folder they are written into.
-                string filename = Application.temporaryCachePath + "/";
+                string cachePrefix = Application.temporaryCachePath + "/";
                 LocaleDirectory = Application.temporaryCachePath + "/Locale";
                 // A file already present in the cache is skipped, so each one is fetched from the
                 // APK only while it is missing.
-                foreach (string filename2 in sa)
+                foreach (string localeFile in localeFiles)
                 {
                     // If file doesn't already exist
-                    if (System.IO.File.Exists(filename + filename2) == false)
+                    if (System.IO.File.Exists(cachePrefix + localeFile) == false)
                     {
                         // Attempt extraction using a WWW
-                        WWW www = new WWW("jar:file://" + Application.dataPath + "!/assets/" + filename2);
+                        WWW www = new WWW("jar:file://" + Application.dataPath + "!/assets/" + localeFile);
                         // Blocks the caller until the read from the APK completes.
                         while (!www.isDone)
                         {
@@ -74,19 +74,19 @@ class S
                         // extracted on this call.
                         if (string.IsNullOrEmpty(www.error) == false)
                         {
-                            Debug.Log("Error unpacking 'jar:file://" + Application.dataPath + "!/assets/" + filename2 + "'");
+                            Debug.Log("Error unpacking 'jar:file://" + Application.dataPath + "!/assets/" + localeFile + "'");
                             break;
                         }
                         else
                         {
                             Debug.Log("unpacker: " + www.bytes.Length);
                             // Make sure the platform actually has a "storage directory"!
-                            string folder = (filename + filename2).Replace("MOI.mo", string.Empty).Replace("MOI.po", string.Empty);
+                            string folder = (cachePrefix + localeFile).Replace("MOI.mo", string.Empty).Replace("MOI.po", string.Empty);
                             // Stripping the file name leaves its folder, e.g.
                             // ".../Locale/de_DE/LC_MESSAGES/". It is created first because
                             // WriteAllBytes does not create folders.
                             System.IO.Directory.CreateDirectory(folder);
-                            System.IO.File.WriteAllBytes(filename + filename2, www.bytes);
+                            System.IO.File.WriteAllBytes(cachePrefix + localeFile, www.bytes);
                         }
                     }
                 }
