@@ -98,13 +98,13 @@ public class TextLocalizer : MonoBehaviour
 		string fullDump = string.Empty;
 		foreach (LocStringData loc in allUIStrings)
 		{
-            string d = loc.displayString.Replace("\"", "\\\"");
-            d = d.Replace("\n", "\\n");
+            string escaped = loc.displayString.Replace("\"", "\\\"");
+            escaped = escaped.Replace("\n", "\\n");
             
 			if (loc.comment != string.Empty)
 				fullDump += "#. TRANSLATORS: " + loc.comment + "\n";
 			
-			fullDump += "msgid \"" + d +  "\"\n";
+			fullDump += "msgid \"" + escaped +  "\"\n";
 			
 			fullDump +="msgstr \"\"\n\n";
 		}
