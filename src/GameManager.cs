@@ -323,7 +323,7 @@ public class GameManager : MonoBehaviour
 					// The int overload of Random.Range excludes the upper bound, so the index is
 					// always within the array; an empty array would throw and be caught as a parse
 					// error.
-					int serverIndex = (int)Random.Range (0, servers.Count);
+					int serverIndex = Random.Range (0, servers.Count);
 					webAPI = servers [serverIndex];
 					// Only HTTPS servers, or plain HTTP to localhost, are accepted; any other
 					// entry clears webAPI and forces offline mode.
