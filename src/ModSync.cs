@@ -102,7 +102,7 @@ class ModSync : MonoBehaviour {
 					DirectoryInfo dir = new DirectoryInfo(ModSync.resourceModsFolder);
 					FileInfo[] info = dir.GetFiles();
 					foreach (FileInfo f in info) {
-						if (!f.Extension.ToUpper().Equals(".RESMOD")) {// >6. if not the type of extension we're looking for go to the next file
+						if (!f.Extension.ToUpper().Equals(".RESMOD")) {// if not the type of extension we're looking for go to the next file
 							continue;
 						}
 
@@ -117,7 +117,7 @@ class ModSync : MonoBehaviour {
 						}
 					}
 				}
-			} catch (Exception e) { // >7. if something represent error in JSONObject
+			} catch (Exception e) { // if something represent error in JSONObject
 				Debug.LogWarning("Couldn't sync blueprints: " + e);
 			}
 		}
@@ -171,7 +171,7 @@ class ModSync : MonoBehaviour {
 					//Reload resources
 					reloadRequired = true;
 				}
-			} catch (Exception e) { // >7. if something represent error in JSONObject
+			} catch (Exception e) { // if something represent error in JSONObject
 				Debug.LogWarning("Couldn't sync blueprints: " + e.Message);
 			}
 		}
