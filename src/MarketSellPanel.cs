@@ -52,19 +52,19 @@ public class MarketSellPanel : MonoBehaviour {
 		}
 
 		foreach (JSONNode child in listings) {
-			int item = child["itemType"].AsInt;
+			int listingItemType = child["itemType"].AsInt;
 			float listingCost = child["salePriceScrap"].AsFloat;
-			int q = child["quantity"].AsInt;
+			int quantity = child["quantity"].AsInt;
 
 			// Each entry holds its own item type, price and quantity, so a click handler does not
 			// have to parse the label text again.
 			GameObject entry = GameObject.Instantiate(saleListEntryPrefab);
 			Text infoText = entry.GetComponentInChildren<Text>();
-			infoText.text = S._("{0}x @ {1} Scrap/unit", new object[]{ q, String.Format("{0:n2}", listingCost) });
+			infoText.text = S._("{0}x @ {1} Scrap/unit", new object[]{ quantity, String.Format("{0:n2}", listingCost) });
 			MarketListingEntry scriptData = entry.GetComponent<MarketListingEntry>();
-			scriptData.itemType = item;
+			scriptData.itemType = listingItemType;
 			scriptData.salePriceScrap = listingCost;
-			scriptData.quantity = q;
+			scriptData.quantity = quantity;
 			// Passing false keeps the prefab's local layout, so the layout group places the entry
 			// rather than its world position.
 			entry.transform.SetParent(forSaleList.transform, false);
@@ -79,22 +79,22 @@ public class MarketSellPanel : MonoBehaviour {
 	/// wait panel is shown and nothing is sent.
 	/// </summary>
 	public void attemptList(){
-		int q;
+		int quantity;
 		float itemValueScrap;
 		try{
-			q = int.Parse(inputQuantity.text);
+			quantity = int.Parse(inputQuantity.text);
 			// float.Parse uses the current culture. A decimal comma or point may therefore be read
 			// differently on other locales.
 			itemValueScrap = float.Parse(inputScrapCost.text);
 		} catch (Exception){ //If input is not a valid integer, return.  We'll just assume that input is valid, because the UI auto filters for input.
 			return;
 		}
-		if (q <= 0 || itemValueScrap <= 0) {
+		if (quantity <= 0 || itemValueScrap <= 0) {
 			return;
 		}
 
 		UIManager.instance.ToggleWaitPanel (true);
-		StartCoroutine (RequestList (currentItemTypeID, q, itemValueScrap));
+		StartCoroutine (RequestList (currentItemTypeID, quantity, itemValueScrap));
 	}
 
 	/// <summary>

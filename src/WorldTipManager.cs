@@ -234,9 +234,9 @@ public class WorldTipManager : MonoBehaviour {
             tipPriorityQueue.Dequeue();
         }
 
-        Transform woldTip = attached.transform.FindChild(WORLD_TIP_CHILD_NAME);
-        if (woldTip) { // Destroy if it exists
-            GameObject.Destroy(woldTip.gameObject);
+        Transform worldTip = attached.transform.FindChild(WORLD_TIP_CHILD_NAME);
+        if (worldTip) { // Destroy if it exists
+            GameObject.Destroy(worldTip.gameObject);
         }
     }
 
