@@ -101,8 +101,7 @@ public class InventoryManager : MonoBehaviour
                     itemDict.Clear();
 
                     //clear ui inv items
-                    InventoryWindow f = InventoryWindow.GetInstance();
-                    f.clearInvItems();
+                    InventoryWindow.GetInstance().clearInvItems();
 
                     //loop over inventory array
                     foreach( SimpleJSON.JSONNode item in resultJson["inventory"].AsArray )
@@ -207,8 +206,7 @@ public class InventoryManager : MonoBehaviour
         var data = this.itemTypes[typeID.ToString()];
         if( data != null && data["previewSprite"] != null )
         {
-            var s = Resources.Load<Sprite>( data["previewSprite"] );
-            return s;
+            return Resources.Load<Sprite>( data["previewSprite"] );
         }
 
         return null;

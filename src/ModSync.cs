@@ -100,8 +100,7 @@ class ModSync : MonoBehaviour {
 
 					//Check each of our .resmod files to see if they need to be deleted rather than synced
 					DirectoryInfo dir = new DirectoryInfo(ModSync.resourceModsFolder);
-					FileInfo[] info = dir.GetFiles();
-					foreach (FileInfo f in info) {
+					foreach (FileInfo f in dir.GetFiles()) {
 						if (!f.Extension.ToUpper().Equals(".RESMOD")) {// if not the type of extension we're looking for go to the next file
 							continue;
 						}
