@@ -134,8 +134,7 @@ public class BoxContainer : MonoBehaviour, WorldTipRequestor {
 
     private bool hasNearbyLoaderUnloader()
     {
-        // Same 0.3 radius as BoxLoader.MAX_BOX_DISTANCE.
-        Collider2D[] colliders = Physics2D.OverlapCircleAll(transform.position, 0.3f);
+        Collider2D[] colliders = Physics2D.OverlapCircleAll(transform.position, BoxLoader.MAX_BOX_DISTANCE);
         for (int i = 0; i < colliders.Length; ++i)
         {
             BoxLoader loader = colliders[i].GetComponentInParent<BoxLoader>();
