@@ -43,7 +43,7 @@ public class BoxContainer : MonoBehaviour, WorldTipRequestor {
             try {
                 // Refuses an item that would push the total value past int.MaxValue. For example,
                 // at 1,000,000 per item the box stops at 2147 items.
-                int a = checked(Resource.getResourceValue(resourceType) * (resourceQuantity + 1));
+                int valueWithOneMore = checked(Resource.getResourceValue(resourceType) * (resourceQuantity + 1));
             } catch (System.OverflowException) {
                 return false;
             }

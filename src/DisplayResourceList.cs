@@ -31,10 +31,10 @@ public class DisplayResourceList : MonoBehaviour {
 		
 		// Assumes enum values run 0..n-1 in order, since each index is cast straight back to a
 		// ResourceType.
-		int resourceTypes = System.Enum.GetValues (typeof(Resource.ResourceType)).Length;
+		int resourceTypeCount = System.Enum.GetValues (typeof(Resource.ResourceType)).Length;
 
         // Start at 1 because None doesn't spawn
-        for (int i = 1; i < resourceTypes; i++) {
+        for (int i = 1; i < resourceTypeCount; i++) {
             // A type counts as discovered once at least one has been made; undiscovered types keep
             // a row so the list length never changes.
             if (Resource.howManyOfResourceMade((Resource.ResourceType)i) > 0) {

@@ -49,8 +49,8 @@ public class HelpPanelText : TextLocalizer
 
         // Expects the Text to sit directly under a ScrollRect; 1 scrolls the new text back to the
         // top.
-        var ScrollRect = gameObject.transform.parent.GetComponent<ScrollRect>();
-        ScrollRect.verticalNormalizedPosition = 1;
+        var scrollRect = gameObject.transform.parent.GetComponent<ScrollRect>();
+        scrollRect.verticalNormalizedPosition = 1;
 
     }
 

@@ -16,9 +16,9 @@ public class InformationText : MonoBehaviour {
 
         // A zero-direction raycast from the mouse's world point returns the collider under the
         // cursor.
-        var v = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        var mouseWorldPoint = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
-        var hit = Physics2D.Raycast(v, Vector2.zero);
+        var hit = Physics2D.Raycast(mouseWorldPoint, Vector2.zero);
         if( hit.collider != null ){
 
             var resource = hit.collider.GetComponent<Resource>();

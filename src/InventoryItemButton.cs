@@ -110,15 +110,15 @@ public class InventoryItemButton : MonoBehaviour {
 
         // Placement description for an owned item: cost 0 and the inventory type ID so placing
         // does not charge cash.
-        var o = new SimpleJSON.JSONClass();
+        var placementData = new SimpleJSON.JSONClass();
 
-        o["name"] = InventoryManager.GetInstance().getName(typeID);
-        o["cost"].AsInt = 0;
-        o["prefab"] = InventoryManager.GetInstance().getPrefabString(typeID);
-        o["preview"] = InventoryManager.GetInstance().getPreviewImageString(typeID);
-        o["inventoryTypeID"].AsInt = typeID;
+        placementData["name"] = InventoryManager.GetInstance().getName(typeID);
+        placementData["cost"].AsInt = 0;
+        placementData["prefab"] = InventoryManager.GetInstance().getPrefabString(typeID);
+        placementData["preview"] = InventoryManager.GetInstance().getPreviewImageString(typeID);
+        placementData["inventoryTypeID"].AsInt = typeID;
 
-        CursorPlacement.getInstance().setPlacementMode(true, o);
+        CursorPlacement.getInstance().setPlacementMode(true, placementData);
     }
 
     public bool hasAvailable()

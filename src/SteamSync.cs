@@ -58,10 +58,10 @@ class SteamSync : MonoBehaviour
                 uint numBytes = 0;
                 // Only the first numBytes of the 2048-byte buffer hold the ticket.
                 HAuthTicket steamTicket = SteamUser.GetAuthSessionTicket(authTicket, 2048, out numBytes);
-                byte[] byteArray = new byte[numBytes];
-                System.Array.Copy(authTicket, byteArray, numBytes);
+                byte[] ticketBytes = new byte[numBytes];
+                System.Array.Copy(authTicket, ticketBytes, numBytes);
 
-                ticketString = System.BitConverter.ToString(byteArray);
+                ticketString = System.BitConverter.ToString(ticketBytes);
                 // The ticket is sent as uppercase hex with no separators, two characters per byte.
                 ticketString = ticketString.Replace("-", string.Empty);
                 

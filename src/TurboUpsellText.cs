@@ -25,7 +25,7 @@ public class TurboUpsellText : TextLocalizer
         
         Text uiText = GetComponent<Text>();
         
-        UnityEngine.UI.ScrollRect s = gameObject.transform.parent.GetComponent<ScrollRect>();
-        s.verticalNormalizedPosition = 1.0f;
+        UnityEngine.UI.ScrollRect scrollRect = gameObject.transform.parent.GetComponent<ScrollRect>();
+        scrollRect.verticalNormalizedPosition = 1.0f;
     }
 }
