@@ -24,12 +24,12 @@ public class Conveyor : MonoBehaviour {
             Vector3 outputDirection = this.transform.up * 10.0f;
 
             // Find all objects within the conveyor belt's bounding box, move them.
-            Vector2 topLeftPoint = new Vector2(this.GetComponent<Collider2D>().bounds.min.x, this.GetComponent<Collider2D>().bounds.min.y);
-            Vector2 bottomRightPoint = new Vector2(this.GetComponent<Collider2D>().bounds.max.x, this.GetComponent<Collider2D>().bounds.max.y);
+            Vector2 bottomLeftPoint = new Vector2(this.GetComponent<Collider2D>().bounds.min.x, this.GetComponent<Collider2D>().bounds.min.y);
+            Vector2 topRightPoint = new Vector2(this.GetComponent<Collider2D>().bounds.max.x, this.GetComponent<Collider2D>().bounds.max.y);
 
             // Every resource overlapping the bounds gets pushed, once per collider, so a resource
             // with several colliders gets several pushes.
-            foreach (Collider2D collision in Physics2D.OverlapAreaAll (topLeftPoint, bottomRightPoint)) {
+            foreach (Collider2D collision in Physics2D.OverlapAreaAll (bottomLeftPoint, topRightPoint)) {
                 Resource resource = collision.GetComponentInParent<Resource>();
 
                 if (resource) {

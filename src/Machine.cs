@@ -69,12 +69,12 @@ public class Machine : MonoBehaviour
                         yield return new WaitForSeconds(0.2f);
                         GetComponent<AudioSource>().PlayOneShot(invalidInputSFX);
                         
-                        GameObject productObject2 = (GameObject)Instantiate(resourcePrefab, getColliderCenterAbsolutePosition(errorOutCollider), Quaternion.identity);
-                        Resource product2 = productObject2.GetComponent<Resource>();
-                        product2.setResourceType(inputType, false); 
+                        GameObject rejectObject = (GameObject)Instantiate(resourcePrefab, getColliderCenterAbsolutePosition(errorOutCollider), Quaternion.identity);
+                        Resource reject = rejectObject.GetComponent<Resource>();
+                        reject.setResourceType(inputType, false); 
                         
-                        Rigidbody2D productBody2 = product2.GetComponent<Rigidbody2D>();
-                        productBody2.AddForce(transform.rotation * outputErrorDirection);
+                        Rigidbody2D rejectBody = reject.GetComponent<Rigidbody2D>();
+                        rejectBody.AddForce(transform.rotation * outputErrorDirection);
                         yield return new WaitForSeconds(0.55f);
                     }
                     else
