@@ -11,13 +11,13 @@ public class ComradeCashPackList : MonoBehaviour {
 	public GameObject packOfferPrefab;
 
 	public void PopulatePackList() {
-        StartCoroutine(RegisterAction());
+        StartCoroutine(GetOffersAction());
     }
 
     /// <summary>
     /// Asks the game server for premium-currency offers and rebuilds the list from the reply.
     /// </summary>
-    IEnumerator RegisterAction() {
+    IEnumerator GetOffersAction() {
         UIManager.instance.ToggleWaitPanel(true);
 
         WWWForm form = new WWWForm();
